@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace PolicyEditorModule.Views
+{
+    public partial class FilesBasedTransferProgressPageTabView : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent builds the view from XAML; nothing else happens here.
+        /// </summary>
+        public FilesBasedTransferProgressPageTabView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Elretra.Pcmover.Contracts
+{
+  /// <summary>
+  /// Idle is 0; later phases are numbered 1 to 3 in declared order.
+  /// </summary>
+  public enum BuildChangeListsActivityPhase
+  {
+    Idle,
+    Preparing,
+    Building,
+    SavingLog
+  }
+}

@@ -1,0 +1,64 @@
+using Elretra.Tools;
+using Elretra.Tools.Helpers;
+using Microsoft.Practices.Unity;
+using PCmover.Infrastructure.Translation;
+using PCmover.Infrastructure.Utility;
+using PcmoverService.Infrastructure;
+using Prism.Events;
+using System;
+using System.ComponentModel;
+using System.Linq;
+using TransferManager.Infrastructure;
+
+namespace TransferManager.PcmMonitors.Transfers
+{
+    public enum DriveTransferState
+    {
+        /// <summary>
+        /// Starting value before Start is called.
+        /// </summary>
+        Inactive,
+        Initializing,
+        Initialized,
+        /// <summary>
+        /// Initialization ended without reaching Initialized.
+        /// </summary>
+        InitializationFailure,
+        Exited
+    };
+
+    public enum TransferResultEnum
+    {
+        /// <summary>
+        /// Value while the transfer has no final result yet; the other values are final outcomes.
+        /// </summary>
+        InProgress,
+        Lost,
+        Canceled,
+        Succeeded,
+        Failed
+    }
+
+    /// <summary>
+    /// DriveTransfer objects either represent an active transfer and the endpoints and IsTransferComplete from that transfer
+    /// or an inactive transfer, where the endpoints are configured but not supplied.
+    /// </summary>
+    public interface IDriveTransfer: INotifyPropertyChanged, IDisposable
+    {
+        /// <summary>
+        /// Settable, unlike the other members, so the owner can switch between an active transfer
+        /// and an inactive configured one.
+        /// </summary>
+        bool IsActive { get; set; }
+        DriveTransferState State { get; }
+        String StatusMessage { get; }
+        String TransferId { get; }
+        String ReportFolder { get; }
+
+        TransferResultEnum TransferResult { get; }
+
+        void Start(LaunchTransferRequestInfo launchInfo);
+
+        void Close();
+    }
+}

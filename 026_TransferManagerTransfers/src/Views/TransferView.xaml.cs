@@ -1,0 +1,24 @@
+using System.Windows;
+using System.Windows.Controls;
+using TransferManager.Infrastructure.UiEvents;
+using Prism.Events;
+using Microsoft.Practices.Unity;
+using Elretra.Tools.Helpers;
+using TransferManager.Transfers.ViewModels;
+
+namespace TransferManager.Transfers.Views
+{
+    /// <summary>
+    /// Interaction logic for TransferView.xaml
+    /// </summary>
+    public partial class TransferView : UserControl
+    {
+        /// <summary>
+        /// No logic beyond loading the XAML; behaviour lives in the markup and what it binds to.
+        /// </summary>
+        public TransferView()
+        {
+            InitializeComponent();
+        }
+    }
+}
