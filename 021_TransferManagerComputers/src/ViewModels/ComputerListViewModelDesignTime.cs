@@ -1,4 +1,3 @@
-using Elretra.Tools.Collections;
 using Elretra.Tools.Helpers;
 using Prism.Commands;
 using Prism.Events;
