@@ -14,7 +14,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
     using System.ServiceModel;
     using System.Threading;
 
-    [ServiceBehavior(Namespace = "http://pcmover-contracts.example/services/pcmoverloadercontracts/v2.0041",
+    [ServiceBehavior(Namespace = "http://elretra.com/services/pcmoverloadercontracts/v2.0041",
                      InstanceContextMode = InstanceContextMode.Single,
                      ConcurrencyMode = ConcurrencyMode.Multiple,
                      IncludeExceptionDetailInFaults = true)]
@@ -49,7 +49,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
 
         public ServiceHost CreateServiceHost()
         {
-            this.Ts.TraceInformation("Loader contracts namespace = http://pcmover-contracts.example/services/pcmoverloadercontracts/v2.0041");
+            this.Ts.TraceInformation("Loader contracts namespace = http://elretra.com/services/pcmoverloadercontracts/v2.0041");
 
             ServiceHost serviceHost;
 

@@ -16,7 +16,7 @@ namespace Elretra.PcmoverLoad.Contracts
         /// <summary>
         ///     The namespace for the PcmoverLauncher contracts
         /// </summary>
-        public const string Namespace = "http://contracts.example/services/pcmoverloadercontracts/" + ContractVersion;
+        public const string Namespace = "http://elretra.com/services/pcmoverloadercontracts/" + ContractVersion;
 
         /// <summary>
         ///     The base name for the loader service.  This is the name that must be passed on the command line to the Loader

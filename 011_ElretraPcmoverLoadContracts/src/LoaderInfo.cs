@@ -21,7 +21,18 @@ namespace Elretra.PcmoverLoad.Contracts
         Unloading,
         Unloaded,
         Loading,
-        Loaded
+        Loaded,
+
+        /// <summary> The loader has been uninstalled from the computer. </summary>
+        UnInstalled,
+
+        // The same states under the names other callers use.
+        NotLoaded = Unloaded,
+        UnLoaded = Unloaded,
+        NotRunning = Unloaded,
+        WaitForLoad = Loading,
+        PcmoverAvailable = Loaded,
+        Connected = Loaded
     }
 
     /// <summary>
@@ -43,7 +54,26 @@ namespace Elretra.PcmoverLoad.Contracts
         CannotLoadService,
         InvalidService,
         CannotCreateServiceHost,
-        UnexpectedError
+        UnexpectedError,
+
+        /// <summary> Load was asked for while PCmover is already loaded. </summary>
+        AlreadyLoaded,
+
+        /// <summary> Unload was asked for while PCmover is not loaded. </summary>
+        NotLoaded,
+
+        // The same results under the names other callers use.
+        CreationFailed = LaunchError,
+        WaitTimeout = Timeout,
+        ArgumentParsingFailed = BadParameters,
+        ServiceFileMissing = CannotFindFile,
+        MissingIServiceManager = InvalidService,
+        IServiceManagerCreationFailed = CannotLoadService,
+        ServiceHostCreationFailed = CannotCreateServiceHost,
+        Failed = CannotCreateServiceHost,
+        UnspecifiedError = UnexpectedError,
+        UnknownError = UnexpectedError,
+        Error = UnexpectedError
     }
 
     /// <summary>
@@ -80,7 +110,20 @@ namespace Elretra.PcmoverLoad.Contracts
         /// <summary>
         ///     Include all fields.
         /// </summary>
-        All = PcmoverPath | CreationTime | RebootPending | EnvironmentVariables
+        All = PcmoverPath | CreationTime | RebootPending | EnvironmentVariables,
+
+        // The same flags under the names other callers use.
+        PendingReboot = RebootPending,
+        Environment = EnvironmentVariables,
+
+        /// <summary> What a monitor refreshes: the base information and RebootPending. </summary>
+        GetMonitorInfo = RebootPending,
+
+        /// <summary> The machine's details: the base information, PCmover's path, creation time and RebootPending. </summary>
+        GetMachineInfo = PcmoverPath | CreationTime | RebootPending,
+
+        /// <summary> The versions are part of the base information. </summary>
+        GetLoaderVersions = Base
     }
 
     /// <summary>

@@ -37,7 +37,7 @@ namespace Elretra.PcmoverLoader.Infrastructure
         {
             // Both hosts must use this same namespace string, or the service and UI contracts stop
             // matching.
-            ContractNamespace = "http://contracts.example/services/pcmoverloadercontracts/v2.0041";
+            ContractNamespace = "http://elretra.com/services/pcmoverloadercontracts/v2.0041";
             Endpoints.Add(new PcmoverLoaderServiceEndpoint());
         }
     }
@@ -47,7 +47,7 @@ namespace Elretra.PcmoverLoader.Infrastructure
         public PcmoverLoaderUiServiceHost(object singletonInstance, LlTraceSource ts)
             : base(singletonInstance, ts)
         {
-            ContractNamespace = "http://contracts.example/services/pcmoverloadercontracts/v2.0041";
+            ContractNamespace = "http://elretra.com/services/pcmoverloadercontracts/v2.0041";
             Endpoints.Add(new PcmoverLoaderUiEndpoint());
         }
     }

@@ -35,7 +35,7 @@ namespace Elretra.PcmoverUnified.Service
 	public class UnifiedManager : AnnouncementCustomer, ITopUnified, IPcmoverLoaderBase, IDownloadQuery,
 		IDownloadMonitor, IDownloadControl, IPcmoverControl, IPcmoverMonitor, IPcmoverQuery, IPcmoverUnified
 	{
-		private const string UnifiedcontractsNamespace = "http://unified.example/services/unifiedcontracts/v2.0041";
+		private const string UnifiedcontractsNamespace = "http://elretra.com/services/unifiedcontracts/v2.0041";
 
 		private UnifiedEndpointAddress _downloadEndpoint;
 

@@ -17,6 +17,18 @@ namespace Elretra.Pcmover.Contracts
     Undo,
     ExpandSnapshot,
     GenerateReports,
-    LoadMovingJournal
+    LoadMovingJournal,
+    /// <summary>Downloads of the download service.</summary>
+    Download = 13,
+    /// <summary>Expands a moving van, not a snapshot.</summary>
+    ExpandVan = 14,
+    /// <summary>Loads a van of the older format; not LoadMovingJournal.</summary>
+    LoadLegacyVan = 15,
+
+    /// <summary>Same as AppInventory: the application inventory of one machine.</summary>
+    Inventory = AppInventory,
+    TransferActivity = Transfer,
+    /// <summary>Same as Listen: the activity that waits for the other machine to connect.</summary>
+    TransferListen = Listen
   }
 }

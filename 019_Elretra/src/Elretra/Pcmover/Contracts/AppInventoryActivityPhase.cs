@@ -9,6 +9,13 @@ namespace Elretra.Pcmover.Contracts
     Init,
     GetInfo,
     ScanShortcuts,
-    ScanOthers
+    ScanOthers,
+    /// <summary>Inventories the user accounts.</summary>
+    InventoryUsers = 5,
+    /// <summary>Inventories the data of the applications.</summary>
+    InventoryAppData = 6,
+    AddApplication = 7,
+    /// <summary>Inventories the system settings, the last step of a full inventory.</summary>
+    InventorySystemSettings = 8
   }
 }

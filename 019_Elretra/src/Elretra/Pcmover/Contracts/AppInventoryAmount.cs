@@ -8,6 +8,14 @@ namespace Elretra.Pcmover.Contracts
     None,
     Minimum,
     NewComputer,
-    OldComputer
+    OldComputer,
+
+    /// <summary>The same four depths under their other names, in the same order.</summary>
+    NoInventory = None,
+    InventoryUsers = Minimum,
+    ApplicationInventory = NewComputer,
+    FullInventory = OldComputer,
+    /// <summary>Same as OldComputer: the deepest inventory, which the old machine needs.</summary>
+    Full = OldComputer
   }
 }

@@ -8,6 +8,10 @@ namespace Elretra.Pcmover.Contracts
     Idle,
     Preparing,
     Building,
-    SavingLog
+    SavingLog,
+    /// <summary>Numbered after SavingLog: processes the items of the change lists.</summary>
+    ProcessingItems = 4,
+
+    BuildingChangeLists = Building
   }
 }

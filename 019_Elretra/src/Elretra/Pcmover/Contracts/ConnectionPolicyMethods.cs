@@ -19,6 +19,10 @@ namespace Elretra.Pcmover.Contracts
     /// <summary>
     /// All = 1 + 2 + 4 + 8 + 16 + 32 = 63.
     /// </summary>
-    All = TcpOrUdp | Usb | Image | File | Self
+    All = TcpOrUdp | Usb | Image | File | Self,
+
+    /// <summary>Same as TcpOrUdp: any local network method; test with &amp; and != 0.</summary>
+    LAN = TcpOrUdp,
+    USB = Usb
   }
 }

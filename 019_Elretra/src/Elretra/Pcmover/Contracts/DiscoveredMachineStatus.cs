@@ -20,6 +20,24 @@ namespace Elretra.Pcmover.Contracts
     Exception,
     FindingRemoteComputer,
     MachineNotFound,
-    UpdateTransferMethodHandle
+    UpdateTransferMethodHandle,
+    /// <summary>Numbered after UpdateTransferMethodHandle (15).</summary>
+    Authenticating = 16,
+    Connected = 17,
+    AppsInventoried = 18,
+    PluginAdded = 19,
+    Updated = 20,
+    UpdatedDirected = 21,
+    Transferring = 22,
+    TransferFailed = 23,
+    Rejected = 24,
+    RejectedDirected = 25,
+    UserDirected = 26,
+    Ended = 27,
+
+    /// <summary>Same as MachineFound.</summary>
+    Discovered = MachineFound,
+    /// <summary>Same as MachineLost: the machine is gone and should be discarded.</summary>
+    Removed = MachineLost
   }
 }

@@ -7,6 +7,8 @@ namespace Elretra.Pcmover.Contracts
   {
     Idle,
     Expanding,
-    ApplicationDiskSpace
+    ApplicationDiskSpace,
+
+    RunningExpansion = Expanding
   }
 }

@@ -17,6 +17,9 @@ namespace Elretra.Pcmover.Contracts
 		GetSnapshotFailed,
 		CreateMachineFailed,
 		InitMachineFailed,
-		HostNotFound
+		HostNotFound,
+
+		/// <summary>Same as FailedToConnect.</summary>
+		ConnectionFailure = FailedToConnect
 	}
 }

@@ -11,6 +11,14 @@ namespace Elretra.Pcmover.Contracts
     RequestingSnapshot,
     WaitingForSnapshotReady,
     ReceivingSnapshot,
-    GetSnapshotEnded
+    GetSnapshotEnded,
+    /// <summary>Numbered after GetSnapshotEnded: 7 to 9 prepare and wait for the snapshot.</summary>
+    CreatingObservationPoints = 7,
+    StartingObservations = 8,
+    /// <summary>Waits until the other machine has finished its full inventory.</summary>
+    WaitingForInventoryFinish = 9,
+
+    /// <summary>Same as Connecting.</summary>
+    ConnectingToTargetMachine = Connecting
   }
 }

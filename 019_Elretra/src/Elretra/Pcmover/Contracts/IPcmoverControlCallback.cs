@@ -1,9 +1,13 @@
+using System.Collections.Generic;
+using System.ServiceModel;
+
 namespace Elretra.Pcmover.Contracts
 {
   /// <summary>
-  /// Extends IPcmoverMonitorCallback, so an implementer also receives the state, progress and
-  /// activity-change calls. Every ui* method takes replyHandle first, and its docs call it the
-  /// handle to respond to, so keep it with whatever answer the UI produces. In the message methods
+  /// Extends IPcmoverMonitorCallback, so an implementer also receives the monitor events. Every
+  /// call is one-way; every ui* method takes replyHandle first, and its docs call it the
+  /// handle to respond to, so keep it with whatever answer the UI produces and send both back
+  /// through IPcmoverControl.SendCallbackReply. In the message methods
   /// nType, nIDHelp and nDefault carry a message box's type, help topic and default answer. In the
   /// Uicc variants, msg is the text only if available, so the UI should be able to show the message
   /// from code alone. uiDisplayWrongEditionError passes both editions as uint, not as
@@ -21,6 +25,7 @@ namespace Elretra.Pcmover.Contracts
     /// was returned.
     /// </param>
     /// <param name="machine">The discovered machine.</param>
+    [OperationContract(IsOneWay = true)]
     void OnDiscoveredMachine(int discoveryActivityHandle, ConnectableMachine machine);
 
     /// <summary>
@@ -30,6 +35,7 @@ namespace Elretra.Pcmover.Contracts
     /// <see cref="ConnectableMachine"/> with the <see cref="ConnectableMachine.IsSource"/>
     /// property set to true for the source machine.
     /// </param>
+    [OperationContract(IsOneWay = true)]
     void OnSetDirection(ConnectableMachine machine);
 
     /// <summary>
@@ -39,6 +45,7 @@ namespace Elretra.Pcmover.Contracts
     /// <param name="nType">Type.</param>
     /// <param name="nIDHelp">Help id.</param>
     /// <param name="nDefault">Default answer.</param>
+    [OperationContract(IsOneWay = true)]
     void uiMessageBox(int replyHandle, string msg, uint nType, uint nIDHelp, int nDefault);
 
     /// <summary>
@@ -50,6 +57,7 @@ namespace Elretra.Pcmover.Contracts
     /// <param name="nType">Possible messagebox behaviors.</param>
     /// <param name="nIDHelp">help topic</param>
     /// <param name="nDefault">Default ASN</param>
+    [OperationContract(IsOneWay = true)]
     void uiDisplayUiccMessage(int replyHandle, UiCallbackCode code, string msg, uint nType, uint nIDHelp, int nDefault);
 
     /// <summary>
@@ -65,6 +73,7 @@ namespace Elretra.Pcmover.Contracts
     /// <param name="nType">Possible messagebox behaviors.</param>
     /// <param name="nIDHelp">help topic</param>
     /// <param name="nDefault">Default ASN</param>
+    [OperationContract(IsOneWay = true)]
     void uiDisplayUiccMessage1Param(int replyHandle, UiCallbackCode code, string param, string msg, uint nType, uint nIDHelp, int nDefault);
 
     /// <summary>
@@ -78,6 +87,7 @@ namespace Elretra.Pcmover.Contracts
     /// <param name="nType">Possible messagebox behaviors.</param>
     /// <param name="nIDHelp">help topic</param>
     /// <param name="nDefault">Default ASN</param>
+    [OperationContract(IsOneWay = true)]
     void uiDisplayUiccMessageAndUrl(int replyHandle, UiCallbackCode code, string url, string msg, uint nType, uint nIDHelp, int nDefault);
 
     /// <param name="uxt">The exception category.</param>
@@ -87,6 +97,7 @@ namespace Elretra.Pcmover.Contracts
     /// Filename or URL where the error ocurred, if applicable.
     /// </param>
     /// <param name="msg">The error message.</param>
+    [OperationContract(IsOneWay = true)]
     void uiDisplaySaveLoadException(int replyHandle, UiExceptionType uxt, int cause, int errorCode, string strFileName, bool bSaving, bool bNetwork, string msg);
 
     /// <param name="otherEdition">
@@ -98,11 +109,13 @@ namespace Elretra.Pcmover.Contracts
     /// <param name="msg">
     /// A message describing the problem.
     /// </param>
+    [OperationContract(IsOneWay = true)]
     void uiDisplayWrongEditionError(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, uint otherEdition, uint myEdition, string msg);
 
     /// <summary>
     /// Callback to request authentication for loading a van file.
     /// </summary>
+    [OperationContract(IsOneWay = true)]
     void uiPromptForVanPassword(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle);
 
     /// <summary>
@@ -111,6 +124,31 @@ namespace Elretra.Pcmover.Contracts
     /// <param name="fileName">File name.</param>
     /// <param name="msg">Message to display.</param>
     /// <param name="showCheckbox">True to show checkbox.</param>
-    void uiDisplaySpanNotfication(int replyHandle, UiCallbackCode code, string fileName, string msg, bool showCheckbox);
+    [OperationContract(IsOneWay = true)]
+    void uiDisplaySpanNotification(int replyHandle, UiCallbackCode code, string fileName, string msg, bool showCheckbox);
+
+    [OperationContract(IsOneWay = true)]
+    void uiAssignMissingPassword(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, UserDetail detail);
+
+    [OperationContract(IsOneWay = true)]
+    void uiAuthorizationError(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, ValidationResult validationResult);
+
+    [OperationContract(IsOneWay = true)]
+    void uiCheckDiskSpace(int replyHandle, ActivityInfo activityInfo, List<DriveSpaceRequired> requiredList);
+
+    [OperationContract(IsOneWay = true)]
+    void uiConfirmUserMatches(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, bool bShowUsersOnly);
+
+    [OperationContract(IsOneWay = true)]
+    void uiDisplayDriveMap(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle);
+
+    [OperationContract(IsOneWay = true)]
+    void uiEarlierVersion(int replyHandle, ActivityInfo activityInfo, WindowsVersionData srcWindowsVersion, WindowsVersionData destWindowsVersion);
+
+    [OperationContract(IsOneWay = true)]
+    void uiPromptForProxyAuth(int replyHandle, string proxy);
+
+    [OperationContract(IsOneWay = true)]
+    void uiWrongMachine(int replyHandle, ActivityInfo activityInfo, string loadedMachineNetName);
   }
 }

@@ -9,6 +9,10 @@ namespace Elretra.Pcmover.Contracts
         This,
         Image,
         Snapshot,
-        Any
+        Any,
+
+        /// <summary>Same as This: the machine the service runs on.</summary>
+        Source = This,
+        LocalMachine = This
     }
 }

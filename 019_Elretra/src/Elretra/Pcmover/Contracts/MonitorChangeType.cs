@@ -7,6 +7,13 @@ namespace Elretra.Pcmover.Contracts
     {
         Added,
         Deleted,
-        Changed
+        Changed,
+
+        /// <summary>Same as Added; New also marks the objects that are listed on registering.</summary>
+        Add = Added,
+        New = Added,
+        /// <summary>Same as Changed.</summary>
+        Change = Changed,
+        Updated = Changed
     }
 }

@@ -19,6 +19,15 @@ namespace Elretra.Pcmover.Contracts
 		ReadHeader,
 		ProcessHeader,
 		SerialNumberRequired,
-		ProcessData
+		ProcessData,
+		ServerErrorCreateFill = 14,
+		NotReceivedFinalFillChecksum = 15,
+		ExpectedFinalFillStatus = 16,
+
+		/// <summary>Same as Exception.</summary>
+		Unexpected = Exception,
+		Cancel = Cancelled,
+		/// <summary>Same as FailedToConnect: the other machine's listening service was not reached.</summary>
+		ServiceNotFound = FailedToConnect
 	}
 }

@@ -17,6 +17,22 @@ namespace Elretra.Pcmover.Contracts
     ProcessingData,
     SavingLog,
     SendingEnd,
-    ApplicationAutoRun
+    ApplicationAutoRun,
+    /// <summary>Numbered after ApplicationAutoRun: both services are connected.</summary>
+    ServicesConnected = 13,
+    /// <summary>Waits while the other machine accepts the journal.</summary>
+    JournalWait = 14,
+    /// <summary>FillCreate to FillWaitCreateDone create the fill task and wait for its end.</summary>
+    FillCreate = 15,
+    FillCreateSent = 16,
+    FillCreateDone = 17,
+    FillWaitCreateDone = 18,
+    TransferStatusWait = 19,
+    TransferStatusDone = 20,
+
+    /// <summary>Same as Connecting.</summary>
+    ConnectTo = Connecting,
+    JournalSend = SendingJournal,
+    VanReceive = ReceivingVan
   }
 }

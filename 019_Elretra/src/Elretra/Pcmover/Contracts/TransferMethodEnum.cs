@@ -11,6 +11,14 @@ namespace Elretra.Pcmover.Contracts
     Network = 'N',
     SSL = 'S',
     Usb = 'U',
-    WinUpgrade = 'W'
+    WinUpgrade = 'W',
+
+    /// <summary>Same as Network: the plain network method.</summary>
+    DirectWiFi = Network,
+    /// <summary>Same as SSL: the encrypted network method.</summary>
+    WiFiEncrypted = SSL,
+    /// <summary>Same as Usb: the USB cable.</summary>
+    DirectUsb = Usb,
+    MethodCable = Usb
   }
 }

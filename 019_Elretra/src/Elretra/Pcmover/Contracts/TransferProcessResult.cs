@@ -15,6 +15,10 @@ namespace Elretra.Pcmover.Contracts
 		InternalError = 11,
 		OtherError = 12,
 		InvalidTask = 13,
-		TransferFailed = 14
+		TransferFailed = 14,
+		/// <summary>
+		/// Shares 13 with InvalidTask: no result for an unknown task handle.
+		/// </summary>
+		Error = InvalidTask
 	}
 }

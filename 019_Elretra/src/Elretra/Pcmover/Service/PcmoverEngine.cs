@@ -351,7 +351,7 @@ namespace Elretra.Pcmover.Service
         /// <summary>
         /// Pass progress information to its particular activity
         /// </summary>
-        public void Progress(ActivityInfo activityInfo, ProgressInfo progressInfo)
+        public void ActivityProgress(ActivityInfo activityInfo, ProgressInfo progressInfo)
         {
             // OnProgress returns true when an activity claimed the progress. Otherwise the latest
             // unclaimed progress is kept in unknownProgressInfo.
@@ -552,7 +552,7 @@ namespace Elretra.Pcmover.Service
             Service.SendCallbackReply(replyHandle, 1);
         }
 
-        public void uiDisplaySpanNotfication(int replyHandle, UiCallbackCode code, string fileName, string msg, bool showCheckbox)
+        public void uiDisplaySpanNotification(int replyHandle, UiCallbackCode code, string fileName, string msg, bool showCheckbox)
         {
             // just keep going on behalf of the user, so something bad doesn't happen
             Service.SendCallbackReply(replyHandle, 1);
