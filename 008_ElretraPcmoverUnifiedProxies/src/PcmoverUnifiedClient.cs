@@ -20,7 +20,7 @@ namespace Elretra.PcmoverUnified.Proxies
     /// IPcmoverLoaderBase. Every call, whichever group it sits in, travels over this one
     /// connection.
     /// </summary>
-    public class PcmoverUnifiedClient : RelayClientBase<IPcmoverUnified>
+    public class PcmoverUnifiedClient : RelayClientBase<IPcmoverUnified>, IPcmoverUnified
     {
         /// <summary>
         /// Adds no setup of its own; how the endpoint and binding are found is left entirely to the

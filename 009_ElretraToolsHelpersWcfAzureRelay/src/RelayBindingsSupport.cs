@@ -26,10 +26,10 @@ namespace Elretra.Tools.Helpers.Wcf.AzureRelay
         internal void ReadSettings()
         {
             // Once turned off the setting is not read again.
-            if (CreateTcpRelayBindings)
+            if (CreateTcpRelayBindings && AzureWcfRelay)
             {
                 CreateTcpRelayBindings = ConfigHelper.GetBoolSetting(CreateTcpRelayBindingsSetting, true);
-                if (CreateTcpRelayBindings)
+                if (CreateTcpRelayBindings && AzureWcfRelay)
                     _serviceHost.BindingTypes.Add(typeof (NetTcpRelayBinding));
             }
         }
