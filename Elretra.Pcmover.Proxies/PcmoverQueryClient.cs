@@ -22,14 +22,6 @@ namespace Elretra.Pcmover.Proxies
         {
         }
 
-        /// <summary>
-        /// The duplex form, for the derived clients of contracts with callbacks.
-        /// </summary>
-        protected PcmoverQueryClient(InstanceContext callbackInstance, Binding binding, EndpointAddress remoteAddress)
-            : base(callbackInstance, binding, remoteAddress)
-        {
-        }
-
         // IPcmoverQuery
         public ActivityInfo GetActivityInfo(int activityHandle)
         {

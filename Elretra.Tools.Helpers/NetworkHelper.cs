@@ -7,7 +7,11 @@ namespace Elretra.Tools.Helpers
     /// </summary>
     public static class NetworkHelper
     {
-        /// <summary> The host name under which this machine's services are addressed. </summary>
-        public static string LocalHostName => Dns.GetHostName();
+        /// <summary>
+        /// The host name under which this machine's services are addressed: the appSetting
+        /// "localHostName" where a machine needs another name for itself (such as localhost), else
+        /// the machine's host name.
+        /// </summary>
+        public static string LocalHostName => ConfigHelper.GetStringSetting("localHostName", Dns.GetHostName());
     }
 }

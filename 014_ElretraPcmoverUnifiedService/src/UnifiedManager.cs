@@ -45,7 +45,7 @@ namespace Elretra.PcmoverUnified.Service
 
 		private UnifiedEndpointAddress _loaderServiceEndpoint;
 
-		private PipeAndTcpEndpoint _loaderUiDoubleEndpoint;
+		private PipeAndTcpEndpoint _loaderUiDoubleEndpoint = new PipeAndTcpEndpoint();
 
 		private bool _isClientUsingService;
 
@@ -71,7 +71,7 @@ namespace Elretra.PcmoverUnified.Service
 			{
 				lock (_connectionChangeLock)
 				{
-					if (_downloadEndpoint != value)
+					if (_downloadEndpoint?.Address != value?.Address)
 					{
 						var oldEndpoint = _downloadEndpoint;
 
@@ -439,7 +439,7 @@ namespace Elretra.PcmoverUnified.Service
 									Uri = endpointAddress.Uri
 								};
 
-								var client = new PcmoverLoaderClient<IPcmoverLoaderUi>(endpoint.Binding, endpoint.EndpointAddress);
+								var client = new PcmoverLoaderClient<IPcmoverLoaderService>(endpoint.Binding, endpoint.EndpointAddress);
 
 								client.ClientCredentials.Windows.AllowedImpersonationLevel = TokenImpersonationLevel.Delegation;
 
@@ -1479,7 +1479,7 @@ namespace Elretra.PcmoverUnified.Service
 			{
 				lock (_connectionChangeLock)
 				{
-					if (_pcmoverEndpoint != value)
+					if (_pcmoverEndpoint?.Address != value?.Address)
 					{
 						var oldEndpoint = _pcmoverEndpoint;
 
