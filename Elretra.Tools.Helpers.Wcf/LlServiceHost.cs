@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 
 namespace Elretra.Tools.Helpers.Wcf
@@ -54,6 +55,7 @@ namespace Elretra.Tools.Helpers.Wcf
                 Description.Namespace = ContractNamespace;
             }
 
+            var bindings = new Dictionary<string, Binding>();
             foreach (var endpoint in Endpoints)
             {
                 foreach (var bindingType in BindingTypes)
@@ -63,6 +65,10 @@ namespace Elretra.Tools.Helpers.Wcf
                     var address = endpoint.EndpointAddress;
                     if (address != null)
                     {
+                        // Mono opens one listener per binding object, on its first port: the endpoints on
+                        // one port share one binding.
+                        var authority = address.Uri.GetLeftPart(UriPartial.Authority);
+                        endpoint.Binding = bindings.TryGetValue(authority, out var shared) ? shared : (bindings[authority] = endpoint.Binding);
                         ConfigureEndpoint(AddServiceEndpoint(endpoint.Contract.ContractType, endpoint.Binding, address.Uri));
                     }
                 }

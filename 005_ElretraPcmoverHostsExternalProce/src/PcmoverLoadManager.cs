@@ -251,7 +251,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                 if (this._state != LoadState.Loaded)
                 {
                     this.Ts.TraceInformation($"Cannot unload. State is {this._state}.");
-                    return LoadResult.AlreadyLoaded;
+                    return LoadResult.NotLoaded;
                 }
 
                 this._state = LoadState.Unloading;

@@ -1,3 +1,4 @@
+using Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure;
 using Elretra.PcmoverLoad.Contracts;
 using Elretra.Tools.Helpers;
 using System;
@@ -45,9 +46,12 @@ namespace Elretra.Pcmover.Hosts.RemotePcmoverLoader
             notifyIcon.MouseClick += NotifyIcon_MouseClick;
             this.Deactivated += MainWindow_Deactivated;
 
-            // Lower right-hand corner
-            this.Left = SystemParameters.WorkArea.Right;
-            this.Top = SystemParameters.WorkArea.Bottom;
+            // Lower right-hand corner, once SizeToContent has given the window its size
+            this.SizeChanged += (s, a) =>
+            {
+                this.Left = SystemParameters.WorkArea.Right - ActualWidth;
+                this.Top = SystemParameters.WorkArea.Bottom - ActualHeight;
+            };
             StartLoader();
             // If the endpoint could not be hosted, the app exits at once and the status timer
             // never starts.
@@ -180,7 +184,16 @@ namespace Elretra.Pcmover.Hosts.RemotePcmoverLoader
             var host = _pcmoverLoaderHost;
             _pcmoverLoaderHost = null;
             _pcmoverLoadManager = null;
-            CodeHelper.trycatch(() => host?.Close());
+            // Within one of the host's own operations (a remote call that failed twice), Close would
+            // wait for that operation until it times out; there the host closes once it has returned.
+            if (OperationContext.Current != null)
+            {
+                Task.Run(() => CodeHelper.trycatch(() => host?.Close()));
+            }
+            else
+            {
+                CodeHelper.trycatch(() => host?.Close());
+            }
 
 
             Dispatcher.Invoke(() =>
@@ -205,7 +218,7 @@ namespace Elretra.Pcmover.Hosts.RemotePcmoverLoader
                 Ts.TraceInformation("Stop loader");
                 StopLoader();
                 Ts.TraceInformation("Shut down");
-                Application.Current.Shutdown();
+                Dispatcher.Invoke(() => Application.Current.Shutdown());
             });
 
         }

@@ -1,3 +1,4 @@
+using Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure;
 using Elretra.PcmoverLoad.Contracts;
 using Elretra.PcmoverLoad.Proxies;
 using Elretra.PcmoverLoader.Infrastructure;
@@ -40,9 +41,10 @@ namespace Elretra.Pcmover.Hosts.RemotePcmoverLoader
 
         /// <summary>
         /// Connects over a named pipe to the loader service on this machine. Delegation lets that
-        /// service use the caller's Windows identity, including toward other machines.
+        /// service use the caller's Windows identity, including toward other machines. Virtual so
+        /// that a test can connect over net.tcp (Mono has no named pipes).
         /// </summary>
-        private PcmoverLoaderClient<IPcmoverLoaderService> CreateLoadProxy()
+        protected virtual PcmoverLoaderClient<IPcmoverLoaderService> CreateLoadProxy()
         {
             Ts.TraceCaller(_pcmoverLoadServicePath, nameof(CreateLoadProxy));
             UriBuilder uriBuilder = new UriBuilder(Uri.UriSchemeNetPipe, "localhost", -1, _pcmoverLoadServicePath);
