@@ -1,5 +1,5 @@
 using AzureRelaySetup.Views;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Modularity;
 using Prism.Unity;
 using System.Windows;

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 
 using Prism.Modularity;
 using Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using TransferManager.Infrastructure;
 using PolicyEditorModule.Views;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.Shell;
 using Microsoft.Win32;
-using Microsoft.Practices.Unity;
+using Unity;
 using PolicyManager.Properties;
 using Prism;
 using Prism.Unity;
@@ -108,7 +108,7 @@ namespace PolicyManager
             base.ConfigureContainer();
             // Registered as a container-controlled singleton, so every resolve returns this one
             // object.
-            Container.RegisterInstance(typeof(Elretra.Tools.Popups.IMessageBoxPolicy), new MessageBoxPolicy(), new Microsoft.Practices.Unity.ContainerControlledLifetimeManager());
+            Container.RegisterInstance(typeof(Elretra.Tools.Popups.IMessageBoxPolicy), new MessageBoxPolicy(), new Unity.Lifetime.ContainerControlledLifetimeManager());
         }
 
         protected override void InitializeModules()

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Modularity;
 using TransferManager.ControlTransfer.ViewModels;
 using TransferManager.PcmMonitors.Transfers;

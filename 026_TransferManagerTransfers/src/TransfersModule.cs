@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Modularity;
 using Prism.Regions;
 using TransferManager.Infrastructure;

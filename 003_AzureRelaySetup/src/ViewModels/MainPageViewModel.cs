@@ -22,7 +22,7 @@ namespace AzureRelaySetup.ViewModels
     {
         private readonly IRegionManager regionManager;
         private readonly IEventAggregator eventAggregator;
-        private readonly Microsoft.Practices.Unity.IUnityContainer container;
+        private readonly Unity.IUnityContainer container;
 
         /// <summary>
         /// File last opened or saved; Save falls back to Save As while this is empty.
@@ -34,7 +34,7 @@ namespace AzureRelaySetup.ViewModels
         private string _PasswordStatus;
         private string _Password;
 
-        public MainPageViewModel(Microsoft.Practices.Unity.IUnityContainer container, IRegionManager regionManager, IEventAggregator eventAggregator)
+        public MainPageViewModel(Unity.IUnityContainer container, IRegionManager regionManager, IEventAggregator eventAggregator)
         {
             this.regionManager = regionManager;
             this.eventAggregator = eventAggregator;

@@ -12,10 +12,10 @@ namespace AzureRelaySetup.ViewModels
     public class MainWindowViewModel : BindableBase
     {
         private readonly IEventAggregator eventAggregator;
-        private readonly Microsoft.Practices.Unity.IUnityContainer container;
+        private readonly Unity.IUnityContainer container;
         private string _Title;
 
-        public MainWindowViewModel(Microsoft.Practices.Unity.IUnityContainer container, IEventAggregator eventAggregator)
+        public MainWindowViewModel(Unity.IUnityContainer container, IEventAggregator eventAggregator)
         {
             this.eventAggregator = eventAggregator;
             this.container = container;

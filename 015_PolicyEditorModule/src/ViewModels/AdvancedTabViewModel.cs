@@ -1,6 +1,6 @@
 using Elretra.Pcmover.Contracts;
 using Elretra.Tools.Popups;
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure;
 using Prism.Commands;
 using Prism.Events;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure.DefaultPolicy;
 using Prism.Commands;
 using Prism.Events;

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure.DefaultPolicy;
 using PCmover.Infrastructure.Events;
 using Prism.Events;

@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure.DefaultPolicy;
 using Prism.Commands;
 using Prism.Events;

@@ -1,6 +1,6 @@
 using Elretra.Contracts.Pcm;
 using ElretraPopups = Elretra.Tools.Popups;
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure.DefaultPolicy;
 using PCmover.Infrastructure.Policy;
 using PolicyEditorModule.Properties;

@@ -1,5 +1,5 @@
 using Elretra.Contracts.Pcm;
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure.DefaultPolicy;
 using PCmover.Infrastructure.Policy;
 using PolicyEditorModule.Properties;

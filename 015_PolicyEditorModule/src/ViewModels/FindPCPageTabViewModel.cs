@@ -1,7 +1,7 @@
 using Prism.Commands;
 using Prism.Events;
 using Elretra.Tools.Popups;
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure.DefaultPolicy;
 using PolicyEditorModule.Properties;
 using System;

@@ -1,5 +1,5 @@
 using Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure.DefaultPolicy;
 using PolicyEditorModule.Properties;
 using System.Collections.Generic;

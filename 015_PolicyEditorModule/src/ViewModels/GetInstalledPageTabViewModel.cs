@@ -5,7 +5,7 @@ using PCmover.Infrastructure;
 using PCmover.Infrastructure.DefaultPolicy;
 using PCmover.Tools;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows;
 using PolicyEditorModule.Properties;
 

@@ -12,7 +12,7 @@ using PCmover.Infrastructure.DefaultPolicy;
 using PCmover.Tools;
 using TransferManager.Infrastructure.UiEvents;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using PolicyEditorModule.Properties;
 using Elretra.Tools.Popups;
 using TransferManager.Infrastructure;

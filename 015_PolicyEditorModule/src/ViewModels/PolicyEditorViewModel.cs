@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism;
 using Prism.Commands;
 using Prism.Events;

@@ -1,5 +1,5 @@
 using Elretra.Tools.Popups;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 using PCmover.Infrastructure;
 using Prism.Commands;

@@ -6,9 +6,9 @@ using System.Windows;
 using Contracts;
 
 using Elretra.Tools.Popups;
-using Elretra.Tools.Popups.PopupEvents;
+using static Elretra.Tools.Popups.PopupEvents;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using PCmover.Gui.Policy.Supplements;
 using PCmover.Infrastructure;

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 
 using PCmover.Gui.Policy.Supplements;
 using PCmover.Infrastructure;

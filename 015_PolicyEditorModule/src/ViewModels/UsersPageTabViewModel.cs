@@ -1,6 +1,6 @@
 using Elretra.Pcmover.Contracts;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using PCmover.Gui.Policy.Supplements;
 using PCmover.Infrastructure;

@@ -1,5 +1,5 @@
 using Prism.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;

@@ -37,7 +37,7 @@ namespace PolicyManager.ViewModels {
         /// </summary>
         private bool _IsAuthenticated = true;
 
-        public MainWindowViewModel(Microsoft.Practices.Unity.IUnityContainer container, Prism.Events.IEventAggregator eventAggregator) :
+        public MainWindowViewModel(Unity.IUnityContainer container, Prism.Events.IEventAggregator eventAggregator) :
             base(container, eventAggregator) {
             Title = Resources.Title;
             // Not awaited: the constructor carries on, and shutdown happens only after the warning

@@ -1,7 +1,7 @@
 using Elretra.Tools.Helpers;
 using Elretra.Tools.Popups;
 using TransferManager.ViewModels;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows.Controls;
 
 namespace TransferManager.Views

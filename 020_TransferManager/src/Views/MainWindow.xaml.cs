@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Microsoft.Practices.Unity;
+using Unity;
 using TransferManager.ViewModels;
 
 namespace TransferManager.Views

@@ -4,7 +4,7 @@ using Prism.Events;
 using Prism.Mvvm;
 using System.Collections.Generic;
 using System.Windows;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Regions;
 using TransferManager.Computers.AddedComputers;
 using TransferManager.Computers.Properties;

@@ -6,7 +6,7 @@ using Prism.Mvvm;
 using System;
 using System.ComponentModel;
 using System.Windows;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Regions;
 using Elretra.PcmoverLoad.Contracts;
 using TransferManager.Computers.AddedComputers;

@@ -1,5 +1,5 @@
 using Elretra.Tools.Popups;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows;
 using System.Windows.Controls;
 using TransferManager.Computers.ViewModels;

@@ -11,7 +11,7 @@ using Elretra.Pcmover.ClientEngine;
 using Elretra.Pcmover.Contracts;
 using Elretra.Tools.Helpers;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using PCmover.Infrastructure;
 using PCmover.Infrastructure.Events;

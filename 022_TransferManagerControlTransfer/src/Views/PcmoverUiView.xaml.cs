@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using TransferManager.ControlTransfer.ViewModels;
 using TransferManager.PcmMonitors.Computers;
 

@@ -2,7 +2,7 @@ using Elretra.Pcmover.Contracts;
 using Elretra.PcmoverLoad.Contracts;
 using Elretra.Tools.Helpers;
 using Elretra.Tools.Popups;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;

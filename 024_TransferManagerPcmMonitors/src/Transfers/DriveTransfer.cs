@@ -1,6 +1,6 @@
 using Elretra.Tools;
 using Elretra.Tools.Helpers;
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure.Translation;
 using PCmover.Infrastructure.Utility;
 using PcmoverService.Infrastructure;

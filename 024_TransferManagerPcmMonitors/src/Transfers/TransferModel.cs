@@ -1,6 +1,6 @@
 using Elretra.Pcmover.ClientEngine;
 using Elretra.Tools.Helpers;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Events;
 using System;
 using System.ComponentModel;

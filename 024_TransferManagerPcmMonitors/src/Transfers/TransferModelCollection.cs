@@ -1,7 +1,7 @@
 using Elretra.Pcmover.ClientEngine;
 using Elretra.Service.Contracts;
 using Elretra.Tools.Helpers;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Events;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using TransferManager.Infrastructure.UiEvents;
 using Elretra.Tools.Helpers;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Events;

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Elretra.Pcmover.ClientEngine;
 using Elretra.Tools.Helpers;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TransferManager.Infrastructure.UiEvents;
 using Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using Elretra.Tools.Helpers;
 using TransferManager.Transfers.ViewModels;
 

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure;
 using PCmover.Infrastructure.EnginePolicy;
 using Elretra.Tools.Popups;

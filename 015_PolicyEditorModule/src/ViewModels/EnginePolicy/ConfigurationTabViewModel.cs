@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure;
 using Elretra.Tools.Popups;
 using Prism.Commands;

@@ -1,6 +1,6 @@
 using Elretra.Tools.Popups;
-using Elretra.Tools.Popups.PopupEvents;
-using Microsoft.Practices.Unity;
+using static Elretra.Tools.Popups.PopupEvents;
+using Unity;
 using PCmover.Infrastructure;
 using Prism.Commands;
 using Prism.Events;

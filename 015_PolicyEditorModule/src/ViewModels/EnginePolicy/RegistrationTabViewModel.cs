@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml.Linq;
 using TransferManager.Infrastructure.UiEvents;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace PolicyEditorModule.ViewModels.EnginePolicy
 {

@@ -6,7 +6,7 @@ using Prism.Events;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Linq;
 using System.IO;
 using System.Windows.Forms;

@@ -1,6 +1,6 @@
 using PCmover.Infrastructure;
 using Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace PolicyEditorModule.ViewModels.EnginePolicy
 {
