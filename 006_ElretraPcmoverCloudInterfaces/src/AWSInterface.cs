@@ -223,8 +223,8 @@ namespace Elretra.Pcmover.CloudInterfaces
                         var requestContext = await listener.GetContextAsync().ConfigureAwait(false);
                         var request = requestContext.Request;
                         var url = new Url(request.Url);
-                        authorizationCode = url.QueryParams["code"];
-                        stateGuidResponse = url.QueryParams["state"];
+                        authorizationCode = (string)url.QueryParams["code"];
+                        stateGuidResponse = (string)url.QueryParams["state"];
                         var response = requestContext.Response;
                         // The browser is sent on to the same listener with "?Close". The second
                         // GetContextAsync below then receives that request and answers it with the
@@ -521,6 +521,11 @@ namespace Elretra.Pcmover.CloudInterfaces
                         MaxKeys = 1000
                     }, ct).ConfigureAwait(false);
                     ct.ThrowIfCancellationRequested();
+                    // S3 refuses a delete of no keys; an empty folder has nothing to delete.
+                    if (response.S3Objects.Count == 0)
+                    {
+                        return true;
+                    }
 
                     // Quiet mode makes the response report only failed keys, so the DeleteErrors
                     // count alone decides the result.
@@ -588,12 +593,15 @@ namespace Elretra.Pcmover.CloudInterfaces
 
         public async Task LogoutAsync(string finalLogoutUrl, CancellationToken ct)
         {
-            // A Google sign-in is logged out only through the Google interface and returns early.
-            // The Cognito fields are left as they are in that case.
+            // A Google sign-in is logged out only through the Google interface and returns early,
+            // dropping the Cognito credentials built on it.
             if (m_gcs != null)
             {
                 await m_gcs.LogoutAsync(finalLogoutUrl, ct);
                 m_gcs = null;
+                m_cognitoCredentials = null;
+                m_credentials = null;
+                m_refreshToken = null;
                 return;
             }
 

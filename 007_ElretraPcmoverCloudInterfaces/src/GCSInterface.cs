@@ -111,9 +111,7 @@ namespace Elretra.Pcmover.CloudInterfaces
                     var registryKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64).OpenSubKey(@"SOFTWARE\Elretra\PCmover");
                     if (registryKey != null)
                     {
-                        // A value stored as another type than int makes the cast yield null, which
-                        // GetValueOrDefault turns into 0 and so selects the embedded window.
-                        useBrowser = (registryKey.GetValue("UseBrowserForGoogleLogin", 1) as int?).GetValueOrDefault() != 0;
+                        useBrowser = (registryKey.GetValue("UseBrowserForGoogleLogin", 1) as int?).GetValueOrDefault(1) != 0;
                     }
                 }
                 catch { };
@@ -157,7 +155,7 @@ namespace Elretra.Pcmover.CloudInterfaces
                         state = stateGuid,
                         scope = string.Join(" ", scopes),
                         redirect_uri = redirectUrl,
-                        access_type = "true",
+                        access_type = "offline",
                         code_challenge_method = codeChallengeMethod,
                         code_challenge = codeChallenge.Challenge
 
@@ -365,6 +363,23 @@ namespace Elretra.Pcmover.CloudInterfaces
             }
         }
 
+        /// <summary>
+        /// The storage address: Google's, unless the Cloud Storage SDK's emulator setting
+        /// STORAGE_EMULATOR_HOST ("host:port" or a URL) names another.
+        /// </summary>
+        private static string StorageBaseUri
+        {
+            get
+            {
+                var host = Environment.GetEnvironmentVariable("STORAGE_EMULATOR_HOST");
+                if (string.IsNullOrWhiteSpace(host))
+                {
+                    return null;
+                }
+                return (host.StartsWith("http://") || host.StartsWith("https://") ? host : "http://" + host).TrimEnd('/') + "/storage/v1/";
+            }
+        }
+
         public async Task<List<string>> FindObjectsAsync(string bucket, string prefix, CancellationToken ct)
         {
             var ret = new List<string>();
@@ -378,6 +393,7 @@ namespace Elretra.Pcmover.CloudInterfaces
             var initializer = new BaseClientService.Initializer();
             initializer.HttpClientInitializer = m_httpInitializer;
             initializer.ApplicationName = StorageClientImpl.ApplicationName;
+            initializer.BaseUri = StorageBaseUri;
 
 
             using (var service = new StorageService(initializer))
@@ -444,6 +460,7 @@ namespace Elretra.Pcmover.CloudInterfaces
             var initializer = new BaseClientService.Initializer();
             initializer.HttpClientInitializer = m_httpInitializer;
             initializer.ApplicationName = StorageClientImpl.ApplicationName;
+            initializer.BaseUri = StorageBaseUri;
 
 
             using (var service = new StorageService(initializer))
