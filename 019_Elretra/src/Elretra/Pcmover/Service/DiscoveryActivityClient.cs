@@ -1,5 +1,4 @@
 using Elretra.Pcmover.Contracts;
-using Microsoft.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace Elretra.Pcmover.Service
@@ -17,8 +16,14 @@ namespace Elretra.Pcmover.Service
             StopInCleanup = false;
         }
 
-        public void Start(int timeout)
+        /// <summary>
+        /// The id the discovery was started with, kept for its restart.
+        /// </summary>
+        public string DiscoveryId { get; private set; }
+
+        public void Start(int timeout, string discoveryId)
         {
+            DiscoveryId = discoveryId;
             // The discovery transfer methods are created once and kept on the engine, so every
             // later Start reuses the same handles.
             if (this._engine._discoveryTransferMethodHandles == null)
@@ -26,9 +31,9 @@ namespace Elretra.Pcmover.Service
                 this._engine._discoveryTransferMethodHandles = this.Service.CreateDiscoveryTransferMethods();
             }
 
-            // The machine label passed here is fixed, so the peer always sees this machine under
-            // that same name.
-            Start(this.Service.CreateDiscoveryActivity(_engine._discoveryTransferMethodHandles, timeout, "XP MACHINE"));
+            // The caller's discovery id is passed, the same one its listen activity gets, so that
+            // the two join.
+            Start(this.Service.CreateDiscoveryActivity(_engine._discoveryTransferMethodHandles, timeout, discoveryId));
         }
 
         public override void OnProgress(ActivityInfo activityInfo, ProgressInfo progressInfo)
@@ -40,7 +45,7 @@ namespace Elretra.Pcmover.Service
             await base.OnActivityInfoChanged(info);
             if (ActivityDone(info) && RestartAfterStop)
             {
-                _engine.StartDiscovery();
+                _engine.StartDiscovery(DiscoveryId);
                 // RestartAfterStop is cleared only after the new discovery has been started, so it
                 // triggers one restart per request and must be set again for another.
                 RestartAfterStop = false;

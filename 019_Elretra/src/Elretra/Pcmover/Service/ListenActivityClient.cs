@@ -1,5 +1,4 @@
 using Elretra.Pcmover.Contracts;
-using Microsoft.Runtime.CompilerServices;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -210,7 +210,7 @@ namespace Elretra.Pcmover.Service
         /// <summary>
         /// Sets up callbacks for the PCmover dlls to talk to us, without having to meet any other
         /// requirements that may be needed to run transfers, publish, load, etc. The dlls will
-        /// communicate with us, and let us know when they are ready, by invoking UpdateServiceState.
+        /// communicate with us, and let us know when they are ready, by invoking PcmoverStatusChanged.
         /// </summary>
         /// <returns></returns>
         public async Task<bool> Init()
@@ -280,7 +280,7 @@ namespace Elretra.Pcmover.Service
             }
         }
 
-        public int StartDiscovery()
+        public int StartDiscovery(string discoveryId)
         {
             var discoverActivityClient = DiscoveryActivityClient;
             if (discoverActivityClient != null )
@@ -295,8 +295,8 @@ namespace Elretra.Pcmover.Service
             else
             {
                 discoverActivityClient = new DiscoveryActivityClient(this);
-                // -1 is passed as the handle argument when discovery starts fresh.
-                discoverActivityClient.Start(-1);
+                // -1 is passed as the timeout argument when discovery starts fresh.
+                discoverActivityClient.Start(-1, discoveryId);
             }
             return discoverActivityClient.Handle;
         }
@@ -314,7 +314,23 @@ namespace Elretra.Pcmover.Service
 
         #region Other functions
 
-        public void UpdateServiceState(PcmoverState newState)
+        public void PcmoverStatusChanged(PcmoverStatusInfo statusInfo)
+        {
+        }
+
+        public void MachineChanged(MachineData machineData, MonitorChangeType change)
+        {
+        }
+
+        public void TaskChanged(PcmTaskData taskData, MonitorChangeType change)
+        {
+        }
+
+        public void TransferMethodChanged(TransferMethodData transferMethodData, MonitorChangeType change)
+        {
+        }
+
+        public void PublicPropertyChanged(string key, string value)
         {
         }
 
@@ -556,6 +572,18 @@ namespace Elretra.Pcmover.Service
         {
             // just keep going on behalf of the user, so something bad doesn't happen
             Service.SendCallbackReply(replyHandle, 1);
+        }
+
+        public void uiAuthorizationError(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, ValidationResult validationResult)
+        {
+            // notification only: a reply releases the lock held by the caller, as for uiWrongMachine
+            Service.SendCallbackReply(replyHandle, 1);
+        }
+
+        public void uiPromptForProxyAuth(int replyHandle, string proxy)
+        {
+            // no prompt is shown: the reply releases the caller, as for uiPromptForVanPassword
+            Service.SendCallbackReply(replyHandle, 0);
         }
 
 
