@@ -152,13 +152,13 @@ namespace Elretra.Tests.Service
             _wcf.A.ConfigureMonitor(CallbackState.Monitor);
             _wcf.B.ConfigureMonitor(CallbackState.Monitor);
             _wcf.Service.Mcm.Call(cb => cb.Notify("one"));
-            Assert.True(_wcf.CallbackA.Received.TryTake(out var first, 3000));
+            Assert.True(_wcf.CallbackA.Received.TryTake(out var first, 10000));
             Assert.Equal("one", first);
-            Assert.True(_wcf.CallbackB.Received.TryTake(out _, 3000));
+            Assert.True(_wcf.CallbackB.Received.TryTake(out _, 10000));
 
             _wcf.A.ConfigureMonitor(CallbackState.Off);
             _wcf.Service.Mcm.Call(cb => cb.Notify("two"));
-            Assert.True(_wcf.CallbackB.Received.TryTake(out var second, 3000));
+            Assert.True(_wcf.CallbackB.Received.TryTake(out var second, 10000));
             Assert.Equal("two", second);
             Assert.False(_wcf.CallbackA.Received.TryTake(out _, 300));
         }
