@@ -84,6 +84,9 @@ namespace Elretra.Tools.Helpers
         /// <summary> Writes an error message. </summary>
         public void TraceError(string message) => TraceEvent(TraceEventType.Error, 0, message);
 
+        /// <summary> Writes a message of the given type. </summary>
+        public void TraceEvent(TraceEventType eventType, string message) => TraceEvent(eventType, 0, message);
+
         /// <summary> Writes an information message prefixed with the calling member's name. </summary>
         public void TraceCaller(string message, [CallerMemberName] string caller = "") =>
             TraceCaller(TraceEventType.Information, message, caller);

@@ -139,7 +139,7 @@ namespace PolicyManager
 
         private void RegisterApp()
         {
-            var path = Directory.GetCurrentDirectory() + "\\PolicyManager.exe";
+            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PolicyManager.exe");
             RegisterForFileExtension(".pol", path);
         }
 

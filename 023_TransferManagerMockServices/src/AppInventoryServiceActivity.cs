@@ -1,6 +1,4 @@
 using Elretra.Pcmover.Contracts;
-using Elretra.Pcmover.Contracts.ServiceActivities;
-using Elretra.Pcmover.Contracts.ServiceParameters;
 using System;
 
 namespace TransferManager.MockServices

@@ -52,9 +52,9 @@ namespace TransferManager.MockServices
                 _controlEndpoint = new PcmoverControlEndpoint();
                 ConfigureEndpoint(_controlEndpoint);
 
-                PcmoverWcf.AddEndpoint(PcmoverEndpointType.Query, _queryEndpoint.EndpointAddress);
-                PcmoverWcf.AddEndpoint(PcmoverEndpointType.Monitor, _monitorEndpoint.EndpointAddress);
-                PcmoverWcf.AddEndpoint(PcmoverEndpointType.Control, _controlEndpoint.EndpointAddress);
+                PcmoverWcf.AddEndpoint(PcmoverEndpointType.PcmoverQuery, _queryEndpoint.EndpointAddress);
+                PcmoverWcf.AddEndpoint(PcmoverEndpointType.PcmoverMonitor, _monitorEndpoint.EndpointAddress);
+                PcmoverWcf.AddEndpoint(PcmoverEndpointType.PcmoverControl, _controlEndpoint.EndpointAddress);
             }
         }
 

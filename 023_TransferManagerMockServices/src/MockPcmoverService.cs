@@ -149,9 +149,9 @@ namespace TransferManager.MockServices
 
         internal void CallMonitorCallbacks(Action<IPcmoverMonitorCallback> func, bool isProgress = false)
         {
-            // Listeners are called on the thread pool, so notices can arrive out of order and the
-            // caller never blocks on a slow listener.
-            Task.Run(() => MonitorCallbackManager.Call(func, isProgress));
+            // The manager calls the listeners on the thread pool, each in the order of the
+            // notices, so the caller never blocks on a slow listener.
+            MonitorCallbackManager.Call(func, isProgress);
         }
 
         public void NotifyStatusInfoChanged()

@@ -148,7 +148,7 @@ namespace TransferManager.MockServices
 
                 foreach (var computer in Computers)
                 {
-                    AddEndpoint(PcmoverEndpointType.Loader, computer.Loader?.LoaderEndpointAddress);
+                    AddEndpoint(PcmoverEndpointType.LoaderUi, computer.Loader?.LoaderEndpointAddress);
                 }
             }
         }
@@ -283,13 +283,13 @@ namespace TransferManager.MockServices
 
         public Task<IDownloadMonitorConnection> ConnectToDownloadMonitorAsync(EndpointAddress endpointAddress, Elretra.Download.Contracts.IDownloadMonitorCallback callback)
         {
-            // Returns a null task, not a task holding null, so awaiting it throws.
-            return null;
+            // The simulation has no download service.
+            return Task.FromResult<IDownloadMonitorConnection>(null);
         }
 
         public Task<IPcmoverUnifiedConnection> ConnectToUnifiedAsync(EndpointAddress endpointAddress, Elretra.PcmoverUnified.Contracts.IPcmoverUnifiedCallback callback)
         {
-            return null;
+            return Task.FromResult<IPcmoverUnifiedConnection>(null);
         }
     }
 }

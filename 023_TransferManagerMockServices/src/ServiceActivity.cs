@@ -38,6 +38,9 @@ namespace TransferManager.MockServices
         protected bool _bCancel;
         protected bool _bAsync;
 
+        /// <summary> Milliseconds per unit of work of a simulated computer, before the simulator speed divides them. </summary>
+        protected const int tmpComputerSpeed = 10;
+
         protected abstract void Run();
 
         public ActivityInfo Info { get; }
@@ -148,6 +151,7 @@ namespace TransferManager.MockServices
                                                 ActivityState.Failed;
                                 Info.EndTimeUtc = DateTime.UtcNow;
                             }
+                            Info.IsDone = true;
                         }
                         NotifyActivityInfoChanged();
                     }

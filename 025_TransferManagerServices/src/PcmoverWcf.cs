@@ -1,8 +1,6 @@
-using Elretra.Asynchrony;
 using Elretra.Discovery.Infrastructure;
 using Elretra.Download.Contracts;
 using Elretra.Pcmover.Contracts;
-using Elretra.PcmoverLoader.Contracts;
 using Elretra.PcmoverUnified.Contracts;
 using Elretra.Tools.Helpers;
 using Elretra.Tools.Helpers.Wcf.AzureRelay;
@@ -17,7 +15,7 @@ using System.ServiceModel.Discovery;
 using System.Threading;
 using System.Threading.Tasks;
 using TransferManager.Infrastructure;
-using TransferManager.Infrastructure.DiscoveryEvents;
+using static TransferManager.Infrastructure.DiscoveryEvents;
 
 namespace TransferManager.Services
 {

@@ -1,7 +1,6 @@
 // Stand-in for the Blend SDK's System.Windows.Interactivity, which no registry serves: only
-// TriggerAction<T>, which the tree derives from, and what attaches one.
+// TriggerAction<T>, which the tree derives from, InvokeCommandAction, and what attaches them.
 using System;
-using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
@@ -15,20 +14,27 @@ namespace System.Windows.Interactivity
     /// <summary>
     /// Runs its actions, with the event arguments, each time the element raises the named event:
     /// <c>&lt;i:Interaction.Triggers&gt;&lt;i:EventTrigger EventName="Click"&gt;&lt;local:SomeAction/&gt;...</c>
+    /// Triggers and their actions are Freezables held in dependency properties, as in the Blend SDK, so
+    /// that the element is their inheritance context.
     /// </summary>
     [ContentProperty(nameof(Actions))]
-    public class EventTrigger
+    public class EventTrigger : Freezable
     {
+        private static readonly DependencyProperty ActionsProperty = DependencyProperty.Register(
+            "ShadowActions", typeof(FreezableCollection<TriggerAction>), typeof(EventTrigger));
+
         private DependencyObject _associatedObject;
 
         public EventTrigger()
         {
-            Actions.CollectionChanged += OnActionsChanged;
+            var actions = new FreezableCollection<TriggerAction>();
+            SetValue(ActionsProperty, actions);
+            ((INotifyCollectionChanged)actions).CollectionChanged += OnActionsChanged;
         }
 
         public string EventName { get; set; }
 
-        public ObservableCollection<TriggerAction> Actions { get; } = new ObservableCollection<TriggerAction>();
+        public FreezableCollection<TriggerAction> Actions => (FreezableCollection<TriggerAction>)GetValue(ActionsProperty);
 
         internal void Attach(DependencyObject associatedObject)
         {
@@ -43,6 +49,8 @@ namespace System.Windows.Interactivity
             MethodInfo handler = typeof(EventTrigger).GetMethod(nameof(OnEvent), BindingFlags.Instance | BindingFlags.NonPublic);
             eventInfo.AddEventHandler(associatedObject, Delegate.CreateDelegate(eventInfo.EventHandlerType, this, handler));
         }
+
+        protected override Freezable CreateInstanceCore() => new EventTrigger();
 
         private void OnEvent(object sender, EventArgs e)
         {
@@ -63,19 +71,25 @@ namespace System.Windows.Interactivity
     }
 
     /// <summary> The triggers of one element; a trigger added here is attached to it. </summary>
-    public class TriggerCollection : Collection<EventTrigger>
+    public class TriggerCollection : FreezableCollection<EventTrigger>
     {
         private readonly DependencyObject _associatedObject;
 
         internal TriggerCollection(DependencyObject associatedObject)
         {
             _associatedObject = associatedObject;
+            ((INotifyCollectionChanged)this).CollectionChanged += OnTriggersChanged;
         }
 
-        protected override void InsertItem(int index, EventTrigger item)
+        protected override Freezable CreateInstanceCore() => new TriggerCollection(null);
+
+        private void OnTriggersChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            base.InsertItem(index, item);
-            item.Attach(_associatedObject);
+            if (_associatedObject == null || e.NewItems == null) return;
+            foreach (EventTrigger trigger in e.NewItems)
+            {
+                trigger.Attach(_associatedObject);
+            }
         }
     }
 

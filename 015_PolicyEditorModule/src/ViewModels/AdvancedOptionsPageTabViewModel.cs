@@ -3,7 +3,6 @@ using Unity;
 using PCmover.Infrastructure;
 using static PCmover.Infrastructure.DefaultPolicy;
 
-using PCmover.Infrastructure.Events;
 using Prism.Events;
 
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using Unity;
-using PCmover.Infrastructure.DefaultPolicy;
+using static PCmover.Infrastructure.DefaultPolicy;
 using Prism.Events;
 using PolicyEditorModule.Properties;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Unity;
-using PCmover.Infrastructure.DefaultPolicy;
+using static PCmover.Infrastructure.DefaultPolicy;
 using Prism.Commands;
 using Prism.Events;
 using PolicyEditorModule.Properties;

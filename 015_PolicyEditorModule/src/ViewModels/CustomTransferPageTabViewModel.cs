@@ -1,6 +1,5 @@
 using Unity;
-using PCmover.Infrastructure.DefaultPolicy;
-using PCmover.Infrastructure.Events;
+using static PCmover.Infrastructure.DefaultPolicy;
 using Prism.Events;
 using PolicyEditorModule.Properties;
 

@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using Unity;
-using PCmover.Infrastructure.DefaultPolicy;
+using static PCmover.Infrastructure.DefaultPolicy;
 using Prism.Commands;
 using Prism.Events;
 using PolicyEditorModule.Properties;

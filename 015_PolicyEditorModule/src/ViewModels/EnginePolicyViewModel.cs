@@ -1,7 +1,6 @@
 using ElretraPopups = Elretra.Tools.Popups;
 using Unity;
-using PCmover.Infrastructure.DefaultPolicy;
-using PCmover.Infrastructure.Policy;
+using static PCmover.Infrastructure.DefaultPolicy;
 using PolicyEditorModule.Properties;
 using Prism.Commands;
 using Prism.Events;

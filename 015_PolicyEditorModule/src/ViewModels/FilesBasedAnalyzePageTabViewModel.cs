@@ -1,7 +1,6 @@
-using Elretra.Contracts.Pcm;
 using Unity;
-using PCmover.Infrastructure.DefaultPolicy;
-using PCmover.Infrastructure.Policy;
+using PCmover.Infrastructure;
+using static PCmover.Infrastructure.DefaultPolicy;
 using PolicyEditorModule.Properties;
 using Prism.Events;
 

@@ -1,8 +1,7 @@
-using Elretra.Contracts.Pcm;
 using ElretraPopups = Elretra.Tools.Popups;
 using Unity;
-using PCmover.Infrastructure.DefaultPolicy;
-using PCmover.Infrastructure.Policy;
+using PCmover.Infrastructure;
+using static PCmover.Infrastructure.DefaultPolicy;
 using PolicyEditorModule.Properties;
 using Prism.Commands;
 using Prism.Events;

@@ -1,6 +1,7 @@
 using Prism.Events;
 using Unity;
-using PCmover.Infrastructure.DefaultPolicy;
+using PCmover.Infrastructure;
+using static PCmover.Infrastructure.DefaultPolicy;
 using PolicyEditorModule.Properties;
 using System.Collections.Generic;
 using TransferManager.Infrastructure.UiEvents;

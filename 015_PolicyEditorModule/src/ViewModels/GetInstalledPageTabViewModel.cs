@@ -2,7 +2,7 @@ using Prism.Commands;
 using Prism.Events;
 
 using PCmover.Infrastructure;
-using PCmover.Infrastructure.DefaultPolicy;
+using static PCmover.Infrastructure.DefaultPolicy;
 using PCmover.Tools;
 
 using Unity;
@@ -53,7 +53,8 @@ namespace PolicyEditorModule.ViewModels
 
         public override void RefreshPage(bool setDefault)
         {
-            CheckProperties(typeof(GetInstalledPagePolicy), typeof(GetInstalledPageTabViewModel));
+            // Fudge 1: CanAutoNavigate has no policy property.
+            CheckProperties(typeof(GetInstalledPagePolicy), typeof(GetInstalledPageTabViewModel), 1);
 
             // With setDefault the values are copied from UnchangedPolicy, so the setters below
             // write the defaults back into the working policy.

@@ -8,7 +8,7 @@ using Prism.Commands;
 using Prism.Events;
 
 using PCmover.Infrastructure;
-using PCmover.Infrastructure.DefaultPolicy;
+using static PCmover.Infrastructure.DefaultPolicy;
 using PCmover.Tools;
 using TransferManager.Infrastructure.UiEvents;
 

@@ -85,7 +85,7 @@ namespace PolicyEditorModule.ViewModels
             eventAggregator.GetEvent<FilePicked>().Subscribe((policyFileName)=>OnFilePicked(policyFileName));
             eventAggregator.GetEvent<SetIsSaveable>().Subscribe(() => OnSetIsSaveable());
 
-            this.OnSavePolicy = new DelegateCommand(this.OnSavePolicyCommand, this.CanOnSavePolicyCommand);
+            this.OnSavePolicy = new DelegateCommand(async () => await this.OnSavePolicyCommand(), this.CanOnSavePolicyCommand);
             this.OnSaveAsPolicy = new DelegateCommand(this.OnSaveAsPolicyCommand, this.CanOnSaveAsPolicyCommand);
 
             IsSavable = false;
@@ -116,9 +116,9 @@ namespace PolicyEditorModule.ViewModels
                 var result = await WPFMessageBox.ShowDialogAsync(container, eventAggregator, Resources.PolicyNotSavedMsg, Resources.PolicyNotSavedHdr, PopupEvents.MBType.YesNo, MessageBoxImage.Question);
                 if(result == MessageBoxResult.Yes)
                 {
-                    // The save is async void and is not awaited. Its settings dialogs can still be
-                    // open while the next file loads below.
-                    OnSavePolicyCommand();
+                    // Awaited, so its settings dialogs are answered and the old policy is written to
+                    // the old path before the next file loads below.
+                    await OnSavePolicyCommand();
                 }
             }
 
@@ -266,7 +266,7 @@ namespace PolicyEditorModule.ViewModels
             return IsSavable;
         }
 
-        private async void OnSavePolicyCommand()
+        private async Task OnSavePolicyCommand()
         {
             // VerifySettings may purge the unselected cloud settings from the live policy before
             // any check fails. The later comparison can therefore show a change even when the save
@@ -457,7 +457,7 @@ namespace PolicyEditorModule.ViewModels
             }
             if (policy.enginePolicy.Connection.File.Settings.Encrypt)
             {
-                EnginePolicy.ConnectionPolicy.FilesBased.FileVanPassword pw = policy.enginePolicy.Connection.File.VanPassword;
+                PCmover.Infrastructure.EnginePolicy.ConnectionPolicy.FilesBased.FileVanPassword pw = policy.enginePolicy.Connection.File.VanPassword;
                 // With encryption on, an empty password is accepted only when Modify is set.
                 if (string.IsNullOrEmpty((string)pw.Value))
                 {

@@ -3,14 +3,11 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows;
 
-using Contracts;
-
 using Elretra.Tools.Popups;
 using static Elretra.Tools.Popups.PopupEvents;
 
 using Unity;
 
-using PCmover.Gui.Policy.Supplements;
 using PCmover.Infrastructure;
 using static PCmover.Infrastructure.DefaultPolicy.SectionAdvancedPolicy;
 
@@ -134,12 +131,15 @@ namespace PolicyEditorModule.ViewModels
 
         /// <summary>
         /// Takes a new defaults snapshot without touching the live policy, then recomputes only
-        /// this tab's changed state.
+        /// this tab's changed state. The General tab publishes this while the first PolicyUpdated is
+        /// still going round, when the tabs after it have no policy yet: those get their state from
+        /// their own refresh.
         /// </summary>
         void OnPolicyTypeChanged(DefaultPolicy unchangedPolicy)
         {
             UnchangedPolicy = unchangedPolicy;
-            SetTabImage();
+            if (policy != null)
+                SetTabImage();
         }
 
         /// <summary>
@@ -180,11 +180,7 @@ namespace PolicyEditorModule.ViewModels
         /// </summary>
         protected virtual bool SetPolicyProperty<T>(string policyStorage, object policy, ref T storage, T value, [CallerMemberName] string propertyName = null)
         {
-            if (!string.IsNullOrEmpty(policyStorage))
-            {
-                var property = policy.GetType().GetProperty(policyStorage);
-                property?.SetValue(policy, value);
-            }
+            PolicyProperty.Set(policyStorage, policy, value);
 
             bool result = SetProperty(ref storage, value, propertyName);
             // Runs even when SetProperty reports no change, so the changed state is always

@@ -2,7 +2,6 @@ using Elretra.Pcmover.Contracts;
 
 using Unity;
 
-using PCmover.Gui.Policy.Supplements;
 using PCmover.Infrastructure;
 
 using Prism.Commands;

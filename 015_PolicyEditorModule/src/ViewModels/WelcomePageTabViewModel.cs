@@ -1,6 +1,5 @@
 using Unity;
 
-using PCmover.Gui.Policy.Supplements;
 using PCmover.Infrastructure;
 
 using Prism.Events;

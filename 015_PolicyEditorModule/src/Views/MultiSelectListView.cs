@@ -41,8 +41,9 @@ namespace PolicyEditorModule.Views
 
         private void MultiSelectListView_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            // After every selection change, SelectedValues is set to the SelectedItems collection.
-            SetValue(SelectedValuesProperty, SelectedItems);
+            // After every selection change, SelectedValues is set to a copy of SelectedItems: a new
+            // instance each time, so a bound view model's setter runs on every change.
+            SetValue(SelectedValuesProperty, new ArrayList(SelectedItems));
         }
 
         private GridViewColumnHeader _lastHeaderClicked;
@@ -116,6 +117,9 @@ namespace PolicyEditorModule.Views
         private void MultiSelectListView_Loaded(object sender, RoutedEventArgs e)
         {
             (sender as ListView).AddHandler(Thumb.DragCompletedEvent, new DragCompletedEventHandler(ListViewHeader_DragCompleted), true);
+            // The view models count SelectedValues in their Edit and Remove rules, so it is set
+            // (empty if nothing is selected) before any command can run.
+            SetValue(SelectedValuesProperty, new ArrayList(SelectedItems));
         }
 
         private void ListView_ItemsSourceChanged(object sender, EventArgs e)

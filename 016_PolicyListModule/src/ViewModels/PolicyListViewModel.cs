@@ -273,8 +273,7 @@ namespace PolicyListModule.ViewModels
         public DelegateCommand OnOK { get; private set; }
         private async void OnOKCommand()
         {
-            // Stays empty when signing is not enforced, yet DefaultPolicy is still built with the
-            // Sign type.
+            // Stays empty when signing is not enforced, and the new policy is then written unsigned.
             string certName = string.Empty;
 
             if(EnforceSignedPolicy)
@@ -299,7 +298,7 @@ namespace PolicyListModule.ViewModels
                     // Watchers are off while the file is written, so the Created event does not
                     // add a second entry next to the one added below.
                     SetWatch(false);
-                    DefaultPolicy dp = new DefaultPolicy(DefaultPolicy.DefaultType.Sign, certName);
+                    DefaultPolicy dp = new DefaultPolicy(DefaultPolicy.DefaultType.Normal, certName);
                     try
                     {
                         dp.sectionAdvancedPolicy.MigModSettings = DefaultPolicy.SectionAdvancedPolicy.GetDefaultMigmodSettings();

@@ -13,12 +13,12 @@ namespace PolicyListModule.Views
     }
 
         /// <summary>
-        /// Both popups share this handler, so opening the folder popup also moves focus to the
-        /// policy name box, not the folder box.
+        /// Both popups share this handler: the folder popup focuses the folder box, the other the
+        /// policy name box.
         /// </summary>
         private void Popup_Opened(object sender, EventArgs e)
         {
-            FileSpec.Focus();
+            (sender == FolderPopup ? FolderSpec : FileSpec).Focus();
         }
     }
 }

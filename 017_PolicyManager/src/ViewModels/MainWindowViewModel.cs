@@ -1,6 +1,5 @@
 using System;
 using System.Security.Principal;
-using TransferManager.Infrastructure.Commands;
 using System.Windows;
 using Elretra.Tools.Popups;
 using Microsoft.Shell;
@@ -107,7 +106,7 @@ namespace PolicyManager.ViewModels {
             // application running.
             if (_IsSavable) {
                 var result = await WPFMessageBox.ShowDialogAsync(container, eventAggregator,
-                    Resources.Unchanged, Resources.ChangesWillBeLost,
+                    Resources.ChangesWillBeLost, Resources.Unchanged,
                     PopupEvents.MBType.YesNo, MessageBoxImage.Question);
 
                 if (result == MessageBoxResult.No) return;

@@ -15,7 +15,7 @@ using Unity;
 
 using PCmover.Infrastructure;
 using PCmover.Infrastructure.Events;
-using PCmover.Infrastructure.EnginePolicy;
+using static PCmover.Infrastructure.EnginePolicy;
 
 using Prism.Events;
 using Prism.Mvvm;

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using Prism.Events;
 using Elretra.Download.Contracts;
 using TransferManager.Infrastructure;
-using TransferManager.Infrastructure.PcmServiceEvents;
+using static TransferManager.Infrastructure.PcmServiceEvents;
 
 namespace TransferManager.PcmMonitors.Computers
 {

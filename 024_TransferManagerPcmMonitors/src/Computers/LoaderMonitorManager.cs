@@ -55,9 +55,7 @@ namespace TransferManager.PcmMonitors.Computers
                     if (info.IsService != _mon.ThisMachineInfo.IsService ||
                         info.StartTime != _mon.ThisMachineInfo.StartTime)
                     {
-                        // The arrows run from the new value to the stored one, which is the
-                        // reverse of the order the text suggests.
-                        TraceInformation($"Loader machine info changed. IsService {info.IsService} -> {_mon.ThisMachineInfo.IsService}, StartTime {info.StartTime} -> {_mon.ThisMachineInfo.StartTime}");
+                        TraceInformation($"Loader machine info changed. IsService {_mon.ThisMachineInfo.IsService} -> {info.IsService}, StartTime {_mon.ThisMachineInfo.StartTime} -> {info.StartTime}");
                         info = loaderInterface.GetLoaderInfo(LoaderInfoFlags.GetMachineInfo | LoaderInfoFlags.GetLoaderVersions);
                         _mon.ThisMachineInfo = info;
                     }

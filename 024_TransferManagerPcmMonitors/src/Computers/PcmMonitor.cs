@@ -22,6 +22,7 @@ using System.Threading;
 using System.Windows;
 using TransferManager.PcmMonitors.Transfers;
 using TransferManager.PcmMonitors.Properties;
+using RebootStateFlags = Elretra.Tools.Helpers.RebootPendingReasons;
 
 namespace TransferManager.PcmMonitors.Computers
 {
@@ -272,6 +273,7 @@ namespace TransferManager.PcmMonitors.Computers
             Model = model;
             Id = _nextId++;
             Ts = ts;
+            IsAddded = isAdded;
             Ts.TraceEvent(TraceEventType.Verbose, $@"PcmMonitor constructor: {HostName} {Id} {Model.ModelId}");
             PcmoverWcf = pcmoverWcf;
             EventAggregator = eventAggregator;
@@ -348,13 +350,13 @@ namespace TransferManager.PcmMonitors.Computers
                 Ts.TraceCaller(type, HostName + " " + message, caller);
         }
 
-        internal void TraceInformation(string message, [CallerMemberName] string caller = "") => Trace(TraceEventType.Information, message, caller);
+        internal void TraceInformation(string message, [CallerMemberName] string source = "") => Trace(TraceEventType.Information, message, source);
 
-        internal void TraceVerbose(string message, [CallerMemberName] string caller = "") => Trace(TraceEventType.Verbose, message, caller);
+        internal void TraceVerbose(string message, [CallerMemberName] string source = "") => Trace(TraceEventType.Verbose, message, source);
 
-        internal void TraceError(string message, [CallerMemberName] string caller = "") => Trace(TraceEventType.Error, message, caller);
+        internal void TraceError(string message, [CallerMemberName] string source = "") => Trace(TraceEventType.Error, message, source);
 
-        internal void TraceException(Exception ex, [CallerMemberName] string caller = "") => Ts.TraceException(ex, caller + " " + HostName);
+        internal void TraceException(Exception ex, [CallerMemberName] string source = "") => Ts.TraceException(ex, source + " " + HostName);
 
         internal void TraceException(Exception ex, LlTraceSource.ExceptionDetails details, [CallerMemberName] string caller = "") => Ts.TraceException(ex, details, caller + " " + HostName);
         #endregion Tracing
@@ -552,10 +554,10 @@ namespace TransferManager.PcmMonitors.Computers
 
                 // send Load Command
                 var result = loadConnection.LoaderInterface.Load(null);
-                // BadState from Load is treated as success when the loader reports PCmover already
-                // available, so loading a host that is already loaded is not reported as a
-                // failure.
-                if (result == LoadResult.BadState)
+                // BadState or AlreadyLoaded from Load is treated as success when the loader reports
+                // PCmover already available, so loading a host that is already loaded is not
+                // reported as a failure.
+                if (result == LoadResult.BadState || result == LoadResult.AlreadyLoaded)
                 {
                     var loaderInfo = loadConnection.LoaderInterface.GetLoaderInfo(default(LoaderInfoFlags));
                     if (loaderInfo.State == LoadState.PcmoverAvailable)
@@ -637,7 +639,7 @@ namespace TransferManager.PcmMonitors.Computers
                         controlEndpoint.Binding = controlEndpoint.CreateBindingFromType(typeof(NetTcpBinding));
                         var endpointAddress = controlEndpoint.EndpointAddress;
                         TraceInformation($"No ControlEndpoint available. Perhaps a Discovery UDP error? Let's assume an endpoint {endpointAddress}");
-                        Model.Endpoints.Set(new PcmoverEndpointAddress(PcmoverEndpointType.Pcmover, endpointAddress, false));
+                        Model.Endpoints.Set(new PcmoverEndpointAddress(PcmoverEndpointType.PcmoverControl, endpointAddress, false));
                     }
                     else
                     {
@@ -652,7 +654,7 @@ namespace TransferManager.PcmMonitors.Computers
                 Ts.TraceException(e);
                 CodeHelper.trycatch(() => { loadConnection?.Close(); });
             }
-            return new LoadPcmoverResultInfo(LoadPcmoverResult.PcmoverAvailable);
+            return new LoadPcmoverResultInfo(LoadResult.UnexpectedError);
         }
 
         private void MonitorState_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -823,7 +825,8 @@ namespace TransferManager.PcmMonitors.Computers
                     RaisePropertyChanged(nameof(ThisMachine));
                 var state = MonitorState.PcmoverState;
                 // TransferState is rewritten only for active, Shutdown and NotRunning states. Any
-                // other PcmoverState keeps the previous text.
+                // other PcmoverState keeps the previous text. The text is the type, the step and,
+                // when known, the other computer after From or To.
                 if (state.IsActive())
                 {
                     switch (Analysis.Role)
@@ -832,23 +835,23 @@ namespace TransferManager.PcmMonitors.Computers
                             // As donor, a transfer whose other machine is this machine gets the
                             // generic text without a peer name.
                             if (Analysis.OtherMachineData == Analysis.ThisMachine) // nothing interesting
-                                TransferState = string.Format(Resources.TransferFormatTransfer, Analysis.TransferType.ToDisplayString(), AnalysisStepEnumToString(Analysis.Step));
+                                TransferState = string.Format(Resources.TransferFormatTransfer, Analysis.TransferType.ToDisplayString(), AnalysisStepEnumToString(Analysis.Step), "");
                             else if (string.IsNullOrEmpty(Analysis.OtherComputerMachineName))
-                                TransferState = string.Format(Resources.TransferFormatTransfer, Analysis.TransferType.ToDisplayString(), AnalysisStepEnumToString(Analysis.Step));
+                                TransferState = string.Format(Resources.TransferFormatTransfer, Analysis.TransferType.ToDisplayString(), AnalysisStepEnumToString(Analysis.Step), "");
                             else
-                                TransferState = string.Format(Resources.TransferFormatFrom, Analysis.TransferType.ToDisplayString(), Analysis.OtherComputerMachineName, AnalysisStepEnumToString(Analysis.Step));
+                                TransferState = string.Format(Resources.TransferFormatTransfer, Analysis.TransferType.ToDisplayString(), AnalysisStepEnumToString(Analysis.Step), Resources.TransferFormatFrom + " " + Analysis.OtherComputerMachineName);
                             break;
                         case PcmoverTransferState.TransferRole.Recipient:
                             if (string.IsNullOrEmpty(Analysis.OtherComputerMachineName))
-                                TransferState = string.Format(Resources.TransferFormatTransfer, Analysis.TransferType.ToDisplayString(), AnalysisStepEnumToString(Analysis.Step));
+                                TransferState = string.Format(Resources.TransferFormatTransfer, Analysis.TransferType.ToDisplayString(), AnalysisStepEnumToString(Analysis.Step), "");
                             else
-                                TransferState = string.Format(Resources.TransferFormatTo, Analysis.TransferType.ToDisplayString(), Analysis.OtherComputerMachineName, AnalysisStepEnumToString(Analysis.Step));
+                                TransferState = string.Format(Resources.TransferFormatTransfer, Analysis.TransferType.ToDisplayString(), AnalysisStepEnumToString(Analysis.Step), Resources.TransferFormatTo + " " + Analysis.OtherComputerMachineName);
                             break;
                         default:
                             if (string.IsNullOrEmpty(Analysis.OtherComputerMachineName))
-                                TransferState = string.Format(Resources.TransferFormatTransfer, Analysis.TransferType.ToDisplayString(), AnalysisStepEnumToString(Analysis.Step));
+                                TransferState = string.Format(Resources.TransferFormatTransfer, Analysis.TransferType.ToDisplayString(), AnalysisStepEnumToString(Analysis.Step), "");
                             else
-                                TransferState = string.Format(Resources.TransferFormatTo, Analysis.TransferType.ToDisplayString(), Analysis.OtherComputerMachineName, AnalysisStepEnumToString(Analysis.Step));
+                                TransferState = string.Format(Resources.TransferFormatTransfer, Analysis.TransferType.ToDisplayString(), AnalysisStepEnumToString(Analysis.Step), Resources.TransferFormatTo + " " + Analysis.OtherComputerMachineName);
                             break;
                     }
                 }
@@ -1389,8 +1392,8 @@ namespace TransferManager.PcmMonitors.Computers
         private bool disposedValue = false;
 
         /// <summary>
-        /// Dispose is idempotent through disposedValue. It stops the load monitor and drops the
-        /// discovery subscription, but it does not close the monitor managers.
+        /// Dispose is idempotent through disposedValue. It stops the load monitor, drops the
+        /// discovery subscription and closes the monitor managers' connections.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -1402,6 +1405,10 @@ namespace TransferManager.PcmMonitors.Computers
                     _loadMonitorActive = false;
 
                     EventAggregator?.GetEvent<DiscoveryEvents.EndpointRefreshed>().Unsubscribe(OnEndpointRefreshed);
+                    _loaderMonitorManager.Dispose();
+                    _pcmoverMonitorManager.Dispose();
+                    _downloadMonitorManager.Dispose();
+                    _unifiedMonitorManager.Dispose();
                 }
                 disposedValue = true;
             }
@@ -1413,7 +1420,7 @@ namespace TransferManager.PcmMonitors.Computers
         }
         #endregion Orthogonal Implementation of IDisposable
         #endregion
-        public PcmoverDirectMonitorManager MonitorManager => _pcmoverMonitorManager;
+        internal PcmoverDirectMonitorManager MonitorManager => _pcmoverMonitorManager;
 
         public IPcmoverWcf PcmoverWcf { get; }
 

@@ -1,7 +1,5 @@
 using Elretra.Service.Contracts;
-using Elretra.Tools;
 using Elretra.Tools.Helpers;
-using PcmoverService.Infrastructure;
 using Prism.Events;
 using System;
 using System.Collections.Generic;

@@ -240,14 +240,18 @@ namespace TransferManager.PcmMonitors.Computers
 
         /// <summary>
         /// A unified address is removed from the shared set, not cleared, so other unified
-        /// addresses stay. That path raises no change events here. Every other type is simply set
-        /// to null.
+        /// addresses stay. Every other type is simply set to null.
         /// </summary>
         public void Remove(PcmoverEndpointAddress pcmAddress)
         {
             if (pcmAddress.Type == PcmoverEndpointType.Unified)
             {
-                _unifiedMultiEndpoint.RemoveEndpoint(pcmAddress.Address);
+                if (_unifiedMultiEndpoint.RemoveEndpoint(pcmAddress.Address))
+                {
+                    RaisePropertyChanged(nameof(UnifiedEndpoint));
+                    RaisePropertyChanged(nameof(HasUnifiedEndpoint));
+                    RaisePropertyChanged(nameof(HasAny));
+                }
                 return;
             }
             Set(pcmAddress.Type, null);

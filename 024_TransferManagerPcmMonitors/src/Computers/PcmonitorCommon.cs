@@ -23,7 +23,11 @@ namespace TransferManager.PcmMonitors.Computers
         /// The Pcmover service could not be connected to, perhaps because it was unloaded after we
         /// connected and tried to issue a command.
         /// </summary>
-        EndpointNotFound
+        EndpointNotFound,
+
+        // The same result under the names other callers use.
+        Success = PcmoverAvailable,
+        Loaded = PcmoverAvailable
     }
 
     /// <summary>
@@ -47,7 +51,10 @@ namespace TransferManager.PcmMonitors.Computers
         // could not get the folders to transfer
         UnexpectedException,
         // could not issue commands successfully
-        CommandFailed
+        CommandFailed,
+
+        // The same result under the name another caller uses.
+        Succeeded = Success
 
     }
 }

@@ -2,7 +2,7 @@ using Elretra.Pcmover.Contracts;
 using Elretra.Service.Contracts;
 using Elretra.Tools.Helpers;
 using TransferManager.Infrastructure;
-using TransferManager.Infrastructure.PcmServiceEvents;
+using static TransferManager.Infrastructure.PcmServiceEvents;
 
 namespace TransferManager.PcmMonitors.Computers
 {

@@ -5,7 +5,7 @@ using System.ServiceModel;
 using Elretra.Pcmover.Contracts;
 using Elretra.Tools.Helpers;
 using TransferManager.Infrastructure;
-using TransferManager.Infrastructure.PcmServiceEvents;
+using static TransferManager.Infrastructure.PcmServiceEvents;
 
 namespace TransferManager.PcmMonitors.Computers
 {

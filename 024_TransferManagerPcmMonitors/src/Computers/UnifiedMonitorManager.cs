@@ -8,7 +8,7 @@ using Elretra.PcmoverUnified.Contracts;
 using Elretra.Service.Contracts;
 using Elretra.Tools.Helpers;
 using TransferManager.Infrastructure;
-using TransferManager.Infrastructure.PcmServiceEvents;
+using static TransferManager.Infrastructure.PcmServiceEvents;
 
 namespace TransferManager.PcmMonitors.Computers
 {
@@ -80,7 +80,7 @@ namespace TransferManager.PcmMonitors.Computers
         protected override async System.Threading.Tasks.Task<bool> Connect()
         {
             PcmoverMonitorCallback pcmonCallback = new PcmoverMonitorCallback(PcmServiceEventAggregator, Ts);
-            _unifiedCallback = new PcmoverUnifiedCallback(this, null, pcmonCallback, null, null);
+            _unifiedCallback = new PcmoverUnifiedCallback(this, null, pcmonCallback, null, new DownloadMonitorCallback(PcmServiceEventAggregator, Ts));
             _monitorConnection = await _mon.PcmoverWcf?.ConnectToUnifiedAsync(MonitorEndpoint, _unifiedCallback);
             return HasConnection;
         }
@@ -145,7 +145,7 @@ namespace TransferManager.PcmMonitors.Computers
         }
         void UpdateContracts(IPcmoverUnified unified)
         {
-            UpdateContracts(AvailablePcmoverContracts.PcmoverLoader, ref _loader, () => new LoaderUnifiedMonitorManager(_mon, unified));
+            UpdateContracts(AvailablePcmoverContracts.PcmoverLoader | AvailablePcmoverContracts.PcmoverLoaderUi, ref _loader, () => new LoaderUnifiedMonitorManager(_mon, unified));
             UpdateContracts(AvailablePcmoverContracts.PcmoverService, ref _pcmover, () => new PcmoverUnifiedMonitorManager(_mon, unified));
             UpdateContracts(AvailablePcmoverContracts.DownloadService, ref _download, () => new DownloadUnifiedMonitorManager(_mon, unified));
         }

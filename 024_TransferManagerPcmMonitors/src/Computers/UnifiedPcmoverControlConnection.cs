@@ -2,6 +2,7 @@ using Elretra.Service.Contracts;
 using Elretra.PcmoverUnified.Contracts;
 using Elretra.PcmoverLoad.Contracts;
 using Elretra.Pcmover.Contracts;
+using Elretra.Pcmover.ClientEngine;
 using Elretra.Tools.Helpers;
 using PCmover.Infrastructure;
 using System;

@@ -1,9 +1,5 @@
-using Elretra.Tools;
 using Elretra.Tools.Helpers;
 using Unity;
-using PCmover.Infrastructure.Translation;
-using PCmover.Infrastructure.Utility;
-using PcmoverService.Infrastructure;
 using Prism.Events;
 using System;
 using System.ComponentModel;
@@ -24,7 +20,13 @@ namespace TransferManager.PcmMonitors.Transfers
         /// Initialization ended without reaching Initialized.
         /// </summary>
         InitializationFailure,
-        Exited
+        Exited,
+
+        // The same states under the names the driver (ControlTransfer) and the transfer list use.
+        InitializationFailed = InitializationFailure,
+        ActiveTransfer = Initialized,
+        Transferring = Initialized,
+        Completed = Exited
     };
 
     public enum TransferResultEnum
@@ -36,7 +38,15 @@ namespace TransferManager.PcmMonitors.Transfers
         Lost,
         Canceled,
         Succeeded,
-        Failed
+        Failed,
+
+        // The same results under the names the driver (ControlTransfer) and the history list use.
+        None = InProgress,
+        Cancelled = Canceled,
+        Success = Succeeded,
+        Successful = Succeeded,
+        Error = Failed,
+        Errors = Failed
     }
 
     /// <summary>

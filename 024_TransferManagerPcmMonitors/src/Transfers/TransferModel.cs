@@ -267,9 +267,9 @@ namespace TransferManager.PcmMonitors.Transfers {
                     TraceCallerInformation($"DriveTransferState is Exited, stop driving transfer: {this.TransferResult}");
                     this.DriveTransfer = null;
                 } else if (driveTransfer.State == DriveTransferState.InitializationFailure) {
-                    // Built before clearing for the same reason; no TransferResult is recorded on
-                    // this path.
+                    // Built before clearing for the same reason.
                     var msg = "Initialization failure: " + driveTransfer.StatusMessage;
+                    this.TransferResult = TransferResultEnum.Failed;
                     this.DriveTransfer = null;
                     Elretra.Tools.Popups.WPFMessageBox.ShowDialogAsync(_container, _eventAggregator, msg, "",
                         Elretra.Tools.Popups.PopupEvents.MBType.OK, System.Windows.MessageBoxImage.None,System.Windows.MessageBoxResult.None);

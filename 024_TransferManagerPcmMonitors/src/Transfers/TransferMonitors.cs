@@ -2,11 +2,6 @@ using System;
 using System.Linq;
 using Prism.Mvvm;
 using Elretra.Pcmover.ClientEngine;
-using Elretra.Pcmover.Contracts.Tools;
-using Elretra.Pcmover.Contracts.ClientEngine;
-using PcmoverLoadContracts;
-using PcmoverLoadContracts.ImageJourney;
-using Pcmover.Contracts;
 using TransferManager.PcmMonitors.Computers;
 
 namespace TransferManager.PcmMonitors.Transfers

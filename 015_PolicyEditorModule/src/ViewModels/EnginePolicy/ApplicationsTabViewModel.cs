@@ -1,6 +1,6 @@
 using Unity;
 using PCmover.Infrastructure;
-using PCmover.Infrastructure.EnginePolicy;
+using static PCmover.Infrastructure.EnginePolicy;
 using Elretra.Tools.Popups;
 using Prism.Commands;
 using Prism.Events;

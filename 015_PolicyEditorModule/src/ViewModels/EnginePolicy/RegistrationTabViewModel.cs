@@ -1,4 +1,4 @@
-using PCmover.Infrastructure.EnginePolicy;
+using static PCmover.Infrastructure.EnginePolicy;
 using Elretra.Tools.Popups;
 using Prism.Commands;
 using Prism.Events;
@@ -653,80 +653,19 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
             {
                 try
                 {
-                    int colOld = -1;
-                    int colNew = -1;
-                    int currentLine = 0;
-
-                    foreach (string line in File.ReadAllLines(BatchRegPath))
+                    await BatchRegistrationFile.Read(BatchRegPath, IsFirstRowHeader, BatchValidations, async currentLine =>
                     {
-                        // RemoveEmptyEntries drops empty fields, so a row with a blank cell shifts
-                        // later columns left; quoted values containing commas are also split.
-                        string[] data = line.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                        string msg = string.Format(Properties.Resources.EngRegBatchError, (currentLine));
+                        MessageBoxResult result = await WPFMessageBox.ShowDialogAsync(
+                                                            container,
+                                                            eventAggregator,
+                                                            msg,
+                                                            Properties.Resources.ERROR,
+                                                            PopupEvents.MBType.YesNo,
+                                                            MessageBoxImage.Error);
 
-                        if (colNew < 0) // if we don't know the columns yet
-                        {
-                            if (IsFirstRowHeader)
-                            {
-                                for (int i = 0; i < data.Length; i++)
-                                {
-                                    // Only "old" and "new" are matched case-sensitively; "source"
-                                    // and "target" are matched case-insensitively. A later
-                                    // matching header overwrites an earlier one.
-                                    if (data[i].Contains("old") || data[i].ToLower().Contains("source"))
-                                        colOld = i;
-                                    else if (data[i].Contains("new") || data[i].ToLower().Contains("target"))
-                                        colNew = i;
-                                }
-
-                                // Didn't find the column headers. Assume colum 1 and 2.
-                                if (colOld < 0 || colNew < 0)
-                                {
-                                    colOld = 0;
-                                    colNew = 1;
-                                }
-                                continue;
-                            }
-                            else
-                            {
-                                colOld = 0;
-                                colNew = 1;
-                            }
-                        }
-
-                        currentLine++;
-                        // Duplicate pairs inside the file are skipped, comparing names after
-                        // stripping double quotes, so each source/destination pair is posted at
-                        // most once.
-                        if (!BatchValidations.Any(x => x.SrcNetworkName == data[colOld].Replace("\"", "") && x.DstNetworkName == data[colNew].Replace("\"", "")))
-                        {
-                            try
-                            {
-                                // A row with fewer fields than the chosen column index throws
-                                // here, which asks the user whether to keep importing; answering
-                                // anything but Yes stops at this row and keeps the rows already
-                                // read.
-                                BatchValidations.Add(new ValidationCodePolicy { SrcNetworkName = data[colOld].Replace("\"", ""), DstNetworkName = data[colNew].Replace("\"", "") });
-                            }
-                            catch (Exception)
-                            {
-                                // currentLine counts data rows only, so the header line is not
-                                // included in the number shown.
-                                string msg = string.Format(Properties.Resources.EngRegBatchError, (currentLine));
-                                MessageBoxResult result = await WPFMessageBox.ShowDialogAsync(
-                                                                    container,
-                                                                    eventAggregator,
-                                                                    msg,
-                                                                    Properties.Resources.ERROR,
-                                                                    PopupEvents.MBType.YesNo,
-                                                                    MessageBoxImage.Error);
-
-                                if (result != MessageBoxResult.Yes)
-                                {
-                                    break;
-                                }
-                            }
-                        }
-                    }
+                        return result == MessageBoxResult.Yes;
+                    });
                 }
                 catch (Exception e)
                 {
@@ -783,10 +722,9 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
                 }
 
                 await Task.Delay(100);
-                // Integer division: 100 / Count is computed in int, so each step truncates; with 3
-                // rows the bar advances 33 per row and ends at 99, with more than 100 rows it
-                // never moves. The assignment after the loop forces exactly 100.
-                BatchProgress += (100 / BatchValidations.Count);
+                // Each row advances the bar by its share of 100; rounding may leave it just short,
+                // so the assignment after the loop forces exactly 100.
+                BatchProgress += (100.0 / BatchValidations.Count);
             }
             // Progress must reach exactly 100, because CanOnNextCommand on the Progress screen
             // only enables Next when BatchProgress == 100.

@@ -1,5 +1,5 @@
 using PCmover.Infrastructure;
-using PCmover.Infrastructure.EnginePolicy;
+using static PCmover.Infrastructure.EnginePolicy;
 using Elretra.Tools.Popups;
 using Prism.Commands;
 using Prism.Events;
@@ -47,10 +47,10 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
         public ReportsTabViewModel(IUnityContainer container, IEventAggregator eventAggregator )
             : base( container, eventAggregator )
         {
-            Title = PolicyEditorModule.Properties.Resources.ReportsTitle;
-            HelpHtml = PolicyEditorModule.Properties.Resources.EngRepHelp;
-            HelpURL = PolicyEditorModule.Properties.Resources.EngRepHelpURL;
-            HelpBottom = PolicyEditorModule.Properties.Resources.EngRepHelpBottom;
+            Title = global::PolicyEditorModule.Properties.Resources.ReportsTitle;
+            HelpHtml = global::PolicyEditorModule.Properties.Resources.EngRepHelp;
+            HelpURL = global::PolicyEditorModule.Properties.Resources.EngRepHelpURL;
+            HelpBottom = global::PolicyEditorModule.Properties.Resources.EngRepHelpBottom;
 
             OnAddReport = new DelegateCommand<string>( OnAddReportCommand, CanOnAddReportCommand );
             OnEditDetailReport = new DelegateCommand<DetailReport>( OnEditDetailReportCommand, CanOnEditDetailReportCommand );
@@ -278,14 +278,14 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
             // type are set; the message box is not awaited.
             if (SelectedDetailReport.Value == null)
             {
-                WPFMessageBox.ShowDialogAsync(container, eventAggregator, PolicyEditorModule.Properties.Resources.RepEnterFilename,
-                                                            PolicyEditorModule.Properties.Resources.ERROR, PopupEvents.MBType.OK).ConfigureAwait(false); ;
+                WPFMessageBox.ShowDialogAsync(container, eventAggregator, global::PolicyEditorModule.Properties.Resources.RepEnterFilename,
+                                                            global::PolicyEditorModule.Properties.Resources.ERROR, PopupEvents.MBType.OK).ConfigureAwait(false); ;
                 return;
             }
             if (SelectedDetailReport.Type == null)
             {
-                WPFMessageBox.ShowDialogAsync(container, eventAggregator, PolicyEditorModule.Properties.Resources.RepEnterDetailType,
-                                                PolicyEditorModule.Properties.Resources.ERROR, PopupEvents.MBType.OK).ConfigureAwait(false); ;
+                WPFMessageBox.ShowDialogAsync(container, eventAggregator, global::PolicyEditorModule.Properties.Resources.RepEnterDetailType,
+                                                global::PolicyEditorModule.Properties.Resources.ERROR, PopupEvents.MBType.OK).ConfigureAwait(false); ;
                 return;
             }
             IsDetailPopupOpen = false;
@@ -335,8 +335,8 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
         {
             if (SelectedSummaryReport.Value == null)
             {
-                WPFMessageBox.ShowDialogAsync(container, eventAggregator, PolicyEditorModule.Properties.Resources.RepEnterFilename,
-                                                            PolicyEditorModule.Properties.Resources.ERROR, PopupEvents.MBType.OK).ConfigureAwait(false); ;
+                WPFMessageBox.ShowDialogAsync(container, eventAggregator, global::PolicyEditorModule.Properties.Resources.RepEnterFilename,
+                                                            global::PolicyEditorModule.Properties.Resources.ERROR, PopupEvents.MBType.OK).ConfigureAwait(false); ;
                 return;
             }
             IsSummaryPopupOpen = false;

@@ -1,5 +1,5 @@
 using PCmover.Infrastructure;
-using PCmover.Infrastructure.EnginePolicy;
+using static PCmover.Infrastructure.EnginePolicy;
 using Elretra.Tools.Popups;
 using Prism.Commands;
 using Prism.Events;
@@ -35,10 +35,10 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
         public RulesTabViewModel(IUnityContainer container, IEventAggregator eventAggregator )
             : base( container, eventAggregator )
         {
-            Title = PolicyEditorModule.Properties.Resources.RulesTitle;
-            HelpHtml = PolicyEditorModule.Properties.Resources.EngRulesHelp;
-            HelpURL = PolicyEditorModule.Properties.Resources.EngRulesHelpURL;
-            HelpBottom = PolicyEditorModule.Properties.Resources.EngRulesHelpBottom;
+            Title = global::PolicyEditorModule.Properties.Resources.RulesTitle;
+            HelpHtml = global::PolicyEditorModule.Properties.Resources.EngRulesHelp;
+            HelpURL = global::PolicyEditorModule.Properties.Resources.EngRulesHelpURL;
+            HelpBottom = global::PolicyEditorModule.Properties.Resources.EngRulesHelpBottom;
 
             OnAdd = new DelegateCommand( OnAddCommand, CanOnAddCommand );
             OnEdit = new DelegateCommand( OnEditCommand, CanOnEditCommand );
@@ -179,7 +179,7 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
             ofd.AddExtension = false;
             // Filter is "label|pattern", limited to .pcr files; the chosen full path goes into the
             // edit field.
-            ofd.Filter = PolicyEditorModule.Properties.Resources.RuleFilter + " (*.pcr)|*.pcr";
+            ofd.Filter = global::PolicyEditorModule.Properties.Resources.RuleFilter + " (*.pcr)|*.pcr";
             DialogResult result = ofd.ShowDialog();
             if (result == DialogResult.OK)
             {

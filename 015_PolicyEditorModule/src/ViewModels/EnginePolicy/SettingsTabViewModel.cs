@@ -24,10 +24,10 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
         public SettingsTabViewModel(IUnityContainer container, IEventAggregator eventAggregator )
             : base( container, eventAggregator )
         {
-            Title = PolicyEditorModule.Properties.Resources.SettingsTitle;
-            HelpHtml = PolicyEditorModule.Properties.Resources.EngSetHelp;
-            HelpURL = PolicyEditorModule.Properties.Resources.EngSetHelpURL;
-            HelpBottom = PolicyEditorModule.Properties.Resources.EngSetHelpBottom;
+            Title = global::PolicyEditorModule.Properties.Resources.SettingsTitle;
+            HelpHtml = global::PolicyEditorModule.Properties.Resources.EngSetHelp;
+            HelpURL = global::PolicyEditorModule.Properties.Resources.EngSetHelpURL;
+            HelpBottom = global::PolicyEditorModule.Properties.Resources.EngSetHelpBottom;
         }
 
         public bool AuditDisk
@@ -78,17 +78,17 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
         public override void RefreshPage(bool setDefault)
         {
             DefaultPolicy refresh = (setDefault) ? UnchangedPolicy : policy;
-            // Only three of the seven switches are reloaded; AuditDisk, ForceAccess,
-            // ParallelThreads and RelocateItunes keep their last values on refresh or reset to
-            // default.
+            AuditDisk = refresh.enginePolicy.Settings.AuditDisk;
             CompressOthers = refresh.enginePolicy.Settings.CompressOthers;
             CompressVan = refresh.enginePolicy.Settings.CompressVan;
+            ForceAccess = refresh.enginePolicy.Settings.ForceAccess;
+            ParallelThreads = refresh.enginePolicy.Settings.ParallelThreads;
+            RelocateItunes = refresh.enginePolicy.Settings.RelocateItunes;
             RenameMAPI = refresh.enginePolicy.Settings.RenameMAPI;
         }
         protected override void SetTabImage()
         {
-            // Compares the whole Settings section, so a switch that is not reloaded above still
-            // counts toward the modified mark.
+            // Compares the whole Settings section.
             IsModified = Changed(UnchangedPolicy.enginePolicy.Settings, policy.enginePolicy.Settings);
         }
         #endregion

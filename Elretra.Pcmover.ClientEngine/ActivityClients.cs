@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Elretra.Pcmover.Service
+namespace Elretra.Pcmover.ClientEngine
 {
     /// <summary>
     /// The activity clients of one engine, found by their type or by their activity's handle.
