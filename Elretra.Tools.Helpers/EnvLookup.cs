@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace Elretra.Tools.Helpers
@@ -8,6 +9,15 @@ namespace Elretra.Tools.Helpers
     /// </summary>
     public class EnvLookup
     {
+        /// <summary> The variables of another process, name to value. </summary>
+        public EnvLookup(IDictionary variables)
+        {
+            Variables = variables;
+        }
+
+        /// <summary> The variables, name to value. </summary>
+        public IDictionary Variables { get; }
+
         /// <summary>
         /// The (upper-case) names of the variables whose values differ between 32-bit and 64-bit
         /// processes, which a process of one kind must not copy to one of the other.

@@ -2,14 +2,16 @@ using System.Collections.Generic;
 using Elretra.Pcmover.ClientEngine;
 using Elretra.Pcmover.Contracts;
 using Elretra.Tools.Helpers;
+using PCmover.Infrastructure.EngineEvents;
 using Prism.Events;
 
 namespace TransferManager.Infrastructure
 {
     /// <summary>
     /// The control callback of a client engine: the monitor events go to the aggregator as those
-    /// of <see cref="PcmoverMonitorCallback"/>; the prompts and the machines found are only
-    /// traced, since the PCmover wizard, not this controller, answers them.
+    /// of <see cref="PcmoverMonitorCallback"/>, and the machines found as
+    /// <see cref="ConnectableMachineStatusEvent"/>; the prompts are only traced, since the PCmover
+    /// wizard, not this controller, answers them.
     /// </summary>
     public class PcmoverControlCallback : PcmoverMonitorCallback, IPcmoverControlCallback
     {
@@ -24,7 +26,11 @@ namespace TransferManager.Infrastructure
 
         private void Trace(string message) => Ts?.TraceCaller($"{Engine?.HostName}: {message}", "PcmoverControlCallback");
 
-        public void OnDiscoveredMachine(int discoveryActivityHandle, ConnectableMachine machine) => Trace($"OnDiscoveredMachine {machine?.NetName} {machine?.Status}");
+        public void OnDiscoveredMachine(int discoveryActivityHandle, ConnectableMachine machine)
+        {
+            Trace($"OnDiscoveredMachine {machine?.NetName} {machine?.Status}");
+            EventAggregator?.GetEvent<ConnectableMachineStatusEvent>().Publish(machine);
+        }
 
         public void OnSetDirection(ConnectableMachine machine) => Trace($"OnSetDirection {machine?.NetName}");
 

@@ -4,6 +4,7 @@ using Elretra.Pcmover.Contracts;
 using Elretra.PcmoverUnified.Contracts;
 using Elretra.Tools.Helpers;
 using Elretra.Tools.Helpers.Wcf.AzureRelay;
+using PCmover.Infrastructure;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
@@ -24,7 +25,7 @@ namespace TransferManager.Services
     /// thread repeats a find pass until StopDiscovery is called. Each pass ages the known
     /// endpoints, and the ones not seen again are dropped once they reach the missed limit.
     /// </summary>
-    public class PcmoverWcf : RelayAnnouncementCustomer, IPcmoverWcf
+    public class PcmoverWcf : RelayAnnouncementCustomer, IPcmoverWcf, IConnectToPcmoverService
     {
         private readonly ManualResetEvent _exitDiscoveryEvent = new ManualResetEvent(false);
         private readonly AutoResetEvent _refreshDiscoveryEvent = new AutoResetEvent(false);
@@ -422,6 +423,13 @@ namespace TransferManager.Services
                 }
                 return connection;
             });
+        }
+
+        /// <summary> The control interface of a new control connection, for the wizard; null when it did not open. </summary>
+        public IPcmoverControl ConnectToControl(EndpointAddress endpointAddress, IPcmoverControlCallback callback)
+        {
+            var connection = new PcmoverControlConnection(endpointAddress, callback, Ts);
+            return connection.IsOpen ? connection.ControlInterface : null;
         }
 
         public async Task<IDownloadMonitorConnection> ConnectToDownloadMonitorAsync(EndpointAddress endpointAddress, IDownloadMonitorCallback callback)

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Elretra.Pcmover.Contracts;
 using Elretra.Pcmover.ClientEngine;
-using TransferManager.Infrastructure.PcmServiceEvents;
+using static TransferManager.Infrastructure.PcmServiceEvents;
 using Prism.Events;
 using Elretra.Tools.Helpers;
 using WizardModule;
@@ -116,8 +116,8 @@ namespace TransferManager.ControlTransfer.ViewModels
                 }
 
                 Ts.TraceCaller(nameof(InitPcmover), nameof(InitializePcmover));
-                if (!InitPcmover(edition, policyInfo, ref errorMessage)) return false;
-                Ts.TraceCaller(nameof(GetThisMachine), nameof(InitializePcmover));
+                if (!InitPcmover(edition, policyInfo, out errorMessage)) return false;
+                Ts.TraceCaller(nameof(ControlInterface.GetThisMachine), nameof(InitializePcmover));
 
                 // On resume, this machine comes from the saved state so its handle matches the
                 // resumed activities.

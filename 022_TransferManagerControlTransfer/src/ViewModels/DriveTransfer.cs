@@ -267,9 +267,9 @@ namespace TransferManager.ControlTransfer.ViewModels
 
     private void CheckState()
     {
-      // Runs at most once: any state other than Idle ends the transfer, and _hasShutdown stops the
+      // Runs at most once: any state other than Active ends the transfer, and _hasShutdown stops the
       // repeat calls from StartUi and later UiVm changes.
-      if (_pcmoverBootstrapper.UiVm.State != PcmoverUiViewModel.UiState.Idle && !_hasShutdown)
+      if (_pcmoverBootstrapper.UiVm.State != PcmoverUiViewModel.UiState.Active && !_hasShutdown)
       {
         _hasShutdown = true;
 
