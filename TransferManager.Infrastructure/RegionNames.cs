@@ -22,5 +22,11 @@ namespace TransferManager.Infrastructure
 
         /// <summary> The tabs of the driven transfers, one PCmover wizard each (ControlTransfer module). </summary>
         public const string PcmoverUiRegion = "PcmoverUiRegion";
+
+        /// <summary> The pane that configures a transfer of the selected computers (ConfigureTransfer module). </summary>
+        public const string ConfigureTransferRegion = "ConfigureTransferRegion";
+
+        /// <summary> The pane that shows the selected computer's monitor (PcmDetail module). </summary>
+        public const string PcmDetailRegion = "PcmDetailRegion";
     }
 }

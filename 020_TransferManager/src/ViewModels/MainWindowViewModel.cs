@@ -62,6 +62,10 @@ namespace TransferManager.ViewModels
 		private PolicyFileName _CurrentSelectedFile;
 		private PolicyFileName _PolicyName;
 		private bool _closing;
+		/// <summary>
+		/// The path the last PolicyRequested came with, which Cancel gives back.
+		/// </summary>
+		private string _requestedPolicyPath;
 
 		public bool UsePolicyFile
 		{
@@ -351,6 +355,11 @@ namespace TransferManager.ViewModels
 
 		private void OnSendComputerList()
 		{
+			// After a domain logon the transfer list is still hidden from the constructor.
+			IsTransferListShown = config.UseTransferManager;
+			// The modules filled the tabs' regions after the first tab was selected, so the
+			// selected tab's view hears only now that it is active.
+			SetIsActive(TabItem, true);
 			_eventAggregator.GetEvent<PopulateComputerList>().Publish();
 			_eventAggregator.GetEvent<ShowServicesRegion>().Publish(true);
 		}
@@ -359,6 +368,7 @@ namespace TransferManager.ViewModels
 		{
 			// A non-empty path preselects that file and turns the checkbox on. An empty path
 			// leaves the earlier choice unchanged.
+			_requestedPolicyPath = path;
 			if (!string.IsNullOrEmpty(path))
 			{
 				UsePolicyFile = true;
@@ -491,8 +501,7 @@ namespace TransferManager.ViewModels
 		{
 			IsPolicyPopupOpen = false;
 
-			// When the checkbox is off, the selection is published as null, which is the same
-			// result as Cancel.
+			// When the checkbox is off, the selection is published as null: no policy file.
 			if (!UsePolicyFile)
 			{
 				_eventAggregator.GetEvent<PolicySelected>().Publish(null);
@@ -507,7 +516,8 @@ namespace TransferManager.ViewModels
 		private void OnPolicyCancelCommand()
 		{
 			IsPolicyPopupOpen = false;
-			_eventAggregator.GetEvent<PolicySelected>().Publish(null);
+			// Cancel answers with the policy that was asked with, so the requester keeps it.
+			_eventAggregator.GetEvent<PolicySelected>().Publish(string.IsNullOrEmpty(_requestedPolicyPath) ? null : new PolicyFileName(_requestedPolicyPath));
 		}
 
 

@@ -6,7 +6,7 @@ using System.Windows.Controls.Primitives;
 using TransferManager.PcmMonitors;
 using Elretra.Tools.Helpers;
 using TransferManager.PcmMonitors.Computers;
-using TransferManager.PcmMonitors.PcmMonitorEvents;
+using static TransferManager.PcmMonitors.PcmMonitorEvents;
 using TransferManager.Computers.AddedComputers;
 using TransferManager.Computers.Properties;
 
@@ -159,7 +159,8 @@ namespace TransferManager.Computers.ViewModels
             }
             // Another monitor already reporting the same machine name means the host was reached
             // under a second name, so the new entry is a duplicate.
-            var monitors = _pcmMonitors.FindMonitorsByMachineName(monitor.ThisMachineInfo.MachineName);
+            // MachineName falls back to the host name when the loader gives no machine name.
+            var monitors = _pcmMonitors.FindMonitorsByMachineName(monitor.MachineName);
             // One match is expected: the monitor just added. For example, two matches mean the
             // machine was already listed under another name.
             if (monitors.Count != 1) // it will include the one we added
@@ -204,7 +205,7 @@ namespace TransferManager.Computers.ViewModels
             if (_pcmMonitors.FindMonitorByHostName(_addingName) != null)
             {
                 StatusMessage = string.Empty;
-                ErrorMessage = Resources.Error_HostAlreadyExists;
+                ErrorMessage = string.Format(Resources.Error_HostAlreadyExists, _addingName);
                 return;
             }
 

@@ -13,7 +13,7 @@ using Prism.Mvvm;
 using Prism.Regions;
 using TransferManager.PcmMonitors;
 using TransferManager.PcmMonitors.Computers;
-using TransferManager.PcmMonitors.PcmMonitorEvents;
+using static TransferManager.PcmMonitors.PcmMonitorEvents;
 using TransferManager.PcmMonitors.Transfers;
 using TransferManager.Computers.Views;
 using TransferManager.Infrastructure;
@@ -563,6 +563,8 @@ namespace TransferManager.Computers.ViewModels
             }
 
             RaisePropertyChanged(nameof(NumDisplayedComputers));
+            // A selected computer the filter now hides no longer counts as selected.
+            RecalculateSelectedComputers();
         }
 
         private IEnumerable<ComputerViewModel> SortBy<TKey>(Func<ComputerViewModel, TKey> keySelector)

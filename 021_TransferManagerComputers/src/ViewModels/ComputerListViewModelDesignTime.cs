@@ -9,11 +9,10 @@ using Prism.Regions;
 using TransferManager.Computers.AddedComputers;
 using TransferManager.Computers.Properties;
 using TransferManager.Infrastructure;
-using TransferManager.Infrastructure.DiscoveryEvents;
-using TransferManager.Infrastructure.Models;
+using static TransferManager.Infrastructure.DiscoveryEvents;
 using TransferManager.PcmMonitors;
 using TransferManager.PcmMonitors.Computers;
-using TransferManager.PcmMonitors.PcmMonitorEvents;
+using static TransferManager.PcmMonitors.PcmMonitorEvents;
 
 namespace TransferManager.Computers.ViewModels
 {

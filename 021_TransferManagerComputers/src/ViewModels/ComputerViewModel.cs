@@ -12,13 +12,11 @@ using Elretra.PcmoverLoad.Contracts;
 using TransferManager.Computers.AddedComputers;
 using TransferManager.Computers.Properties;
 using TransferManager.Infrastructure;
-using TransferManager.Infrastructure.DiscoveryEvents;
-using TransferManager.Infrastructure.LoadEvents;
-using TransferManager.Infrastructure.Models;
+using static TransferManager.Infrastructure.DiscoveryEvents;
 using TransferManager.MockServices;
 using TransferManager.PcmMonitors;
 using TransferManager.PcmMonitors.Computers;
-using TransferManager.PcmMonitors.PcmMonitorEvents;
+using static TransferManager.PcmMonitors.PcmMonitorEvents;
 
 namespace TransferManager.Computers.ViewModels
 {
@@ -102,7 +100,8 @@ namespace TransferManager.Computers.ViewModels
             {
                 return false;
             }
-            if (Monitor.MonitorState.State == PcmMonitorState.MonitorState.Connecting)
+            // The monitor state stays Unknown while the monitor is still connecting.
+            if (Monitor.MonitorState.State == PcmMonitorState.MonitorState.Unknown)
             {
                 return false;
             }
@@ -184,7 +183,7 @@ namespace TransferManager.Computers.ViewModels
         /// </summary>
         private async void OnUninstallCommand()
         {
-            MessageBoxResult result = await WPFMessageBox.ShowDialogAsync(_container, _eventAggregator, Resources.UninstallWarning, Resources.RUSure, PopupEvents.MBType.YesNo, MessageBoxImage.Question);
+            MessageBoxResult result = await WPFMessageBox.ShowDialogAsync(_container, _eventAggregator, Resources.UninstallWarning, string.Format(Resources.RUSure, DisplayName), PopupEvents.MBType.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)
             {
                 Monitor.IssueLoadCommandsAsync(pcmoverLoad =>

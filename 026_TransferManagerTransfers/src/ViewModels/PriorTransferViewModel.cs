@@ -58,7 +58,7 @@ namespace TransferManager.Transfers.ViewModels
         private async void RemoveExecute()
         {
             var response = await WPFMessageBox.ShowDialogAsync(_container, _eventAggregator,
-                Resources.RemoveHistoryAreYouSure,
+                string.Format(Resources.RemoveHistoryAreYouSure, NewMachineName),
                 Resources.TransferHistoryTitle,
                 PopupEvents.MBType.YesNo);
             // Only Yes removes the entry; any other result leaves the history untouched.

@@ -12,7 +12,7 @@ using TransferManager.Infrastructure;
 using TransferManager.Infrastructure.ComputerUiEvents;
 using TransferManager.Infrastructure.UiEvents;
 using TransferManager.PcmMonitors.Computers;
-using TransferManager.PcmMonitors.PcmMonitorEvents;
+using static TransferManager.PcmMonitors.PcmMonitorEvents;
 using TransferManager.PcmMonitors.Transfers;
 
 namespace TransferManager.Transfers.ViewModels
@@ -382,8 +382,10 @@ namespace TransferManager.Transfers.ViewModels
             foreach (var xferVm in Transfers)
             {
                 // Title matching ignores case. If several transfers share a title, the last one in
-                // Transfers ends up selected.
-                if (string.Compare(xferVm.Transfer.Title, title, StringComparison.CurrentCultureIgnoreCase) == 0)
+                // Transfers ends up selected. A one-computer transfer's tab is named after its
+                // computer alone.
+                var tabTitle = xferVm.Transfer.HasOnlyOne ? xferVm.Transfer.OnlyMachine.DisplayName : xferVm.Transfer.Title;
+                if (string.Compare(tabTitle, title, StringComparison.CurrentCultureIgnoreCase) == 0)
                 {
                     SelectedTransfer = xferVm;
                 }

@@ -7,7 +7,7 @@ using Prism.Events;
 using Prism.Mvvm;
 using TransferManager.Infrastructure.UiEvents;
 using TransferManager.PcmMonitors.Computers;
-using TransferManager.PcmMonitors.PcmMonitorEvents;
+using static TransferManager.PcmMonitors.PcmMonitorEvents;
 using TransferManager.PcmMonitors.Transfers;
 using TransferManager.Transfers.Properties;
 
