@@ -372,19 +372,30 @@ namespace TransferManager.MockServices
             (Service.Activities.Get(discoveryActivityHandle) as DiscoveryServiceActivity)?.ConnectableMachines;
 
         //****************************************************************
+        //* Certificates
+        //****************************************************************
+
+        /// <summary> The simulated computer's certificate is named after the computer. </summary>
+        public string GetDefaultCertificateName() => Service.ThisMachine.NetName;
+
+        /// <summary>
+        /// A certificate is made by the maker's certificate server, which the simulation does not
+        /// ask: no certificate is made and the result is a failure (non-zero).
+        /// </summary>
+        public uint CreateCertificate(string serialNumber, string email, string caServer) => 1;
+
+        //****************************************************************
         //* Not implemented for the mock
         //****************************************************************
         public bool AddRemoteMachine(ConnectableMachine machine, string discoveryId, bool bSecure) => throw new NotSupportedException();
         public bool ApplyDataUpdate() => throw new NotSupportedException();
         public AppUpdateData CheckForUpdate() => throw new NotSupportedException();
         public RebootPendingReasons CheckRebootPending() => throw new NotSupportedException();
-        public uint CreateCertificate(string serialNumber, string email, string caServer) => throw new NotSupportedException();
         public ActivityInfo CreateGenerateReportsActivity(int taskHandle, IEnumerable<ReportData> reports) => throw new NotSupportedException();
         public ActivityInfo CreateLoadMovingJournalActivity(int transferMethodHandle) => throw new NotSupportedException();
         public ActivityInfo CreateSaveMovingVanActivity(int fileTransferMethodHandle, int fillTaskHandle) => throw new NotSupportedException();
         public ActivityInfo CreateSaveSnapshotActivity(int fileTransferMethodHandle, int machineHandle) => throw new NotSupportedException();
         public ActivityInfo CreateUndoActivity() => throw new NotSupportedException();
-        public string GetDefaultCertificateName() => throw new NotSupportedException();
         public EngineLogData GetEngineLogData() => throw new NotSupportedException();
         public string GetLastSerialNumber() => throw new NotSupportedException();
         public SslInfo GetLocalSslInfo() => throw new NotSupportedException();

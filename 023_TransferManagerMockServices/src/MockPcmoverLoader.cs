@@ -57,6 +57,13 @@ namespace TransferManager.MockServices
                 WindowsVersion = ThisMachine.WindowsVersion.Version,
             };
 
+            if (flags.HasFlag(LoaderInfoFlags.PcmoverPath))
+            {
+                // The simulated PCmover is always present in the loader's folder and reachable.
+                senderInfo.PcmoverPath = ".";
+                senderInfo.IsPcmoverAccessible = true;
+            }
+
             if (flags.HasFlag(LoaderInfoFlags.CreationTime))
             {
                 senderInfo.CreationTime = ThisMachine.Age;

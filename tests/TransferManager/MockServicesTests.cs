@@ -59,6 +59,8 @@ namespace Elretra.Tests.TransferManager
         {
             using (var loader = wcf.ConnectToLoaderUiAsync(Found(host, PcmoverEndpointType.LoaderUi)).Result)
             {
+                // The monitors' first question: a PCmover that is not reachable makes the computer unselectable.
+                Assert.True(loader.LoaderInterface.GetLoaderInfo(Elretra.PcmoverLoad.Contracts.LoaderInfoFlags.GetMachineInfo).IsPcmoverAccessible);
                 Assert.Equal(Elretra.PcmoverLoad.Contracts.LoadResult.Success, loader.LoaderInterface.Load(null));
             }
         }
@@ -94,6 +96,7 @@ namespace Elretra.Tests.TransferManager
             Assert.True(oldPc.BecomeController(CallbackState.Register));
             Assert.False(Control(wcf, "IBM370").BecomeController(CallbackState.Register));
             Assert.Equal(PcmoverState.Initialized, oldPc.InitPcmoverApp(new InitPcmoverData()));
+            Assert.Equal("IBM370", oldPc.GetDefaultCertificateName());
             var inventory = Start(oldPc, oldPc.CreateAppInventoryActivity(oldPc.GetThisMachine().Handle, AppInventoryAmount.Full));
             Assert.Equal(ActivityState.Success, WaitDone(oldPc, inventory.Handle).State);
             Start(oldPc, oldPc.CreateListenActivity(new[] { oldPc.CreateTransferMethod(TransferMethodEnum.Network) }, "id"));
