@@ -134,25 +134,6 @@ namespace PolicyEditorModule
   }
 
     /// <summary>
-    /// Writes a value into a policy section by the name of its property, as the tabs do.
-    /// </summary>
-    public static class PolicyProperty
-    {
-        /// <summary>
-        /// An empty name skips the write, and a name with no matching property is ignored without an
-        /// error.
-        /// </summary>
-        public static void Set(string policyStorage, object policy, object value)
-        {
-            if (!string.IsNullOrEmpty(policyStorage))
-            {
-                var property = policy.GetType().GetProperty(policyStorage);
-                property?.SetValue(policy, value);
-            }
-        }
-    }
-
-    /// <summary>
     /// Detects a change by serializing both objects to XML and comparing them after empty
     /// attributes and elements are dropped.
     /// </summary>

@@ -180,7 +180,11 @@ namespace PolicyEditorModule.ViewModels
         /// </summary>
         protected virtual bool SetPolicyProperty<T>(string policyStorage, object policy, ref T storage, T value, [CallerMemberName] string propertyName = null)
         {
-            PolicyProperty.Set(policyStorage, policy, value);
+            if (!string.IsNullOrEmpty(policyStorage))
+            {
+                var property = policy.GetType().GetProperty(policyStorage);
+                property?.SetValue(policy, value);
+            }
 
             bool result = SetProperty(ref storage, value, propertyName);
             // Runs even when SetProperty reports no change, so the changed state is always
