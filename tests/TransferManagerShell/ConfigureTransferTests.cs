@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
-using System.Threading.Tasks;
+using System.Threading;
 using PCmover.Infrastructure;
 using Prism.Events;
 using TransferManager.ConfigureTransfer.ViewModels;
@@ -38,8 +38,10 @@ namespace Elretra.Tests.TransferManagerShell
         [Fact]
         public void TwoSelectedComputersWithTheUsersOldAndNewChoiceAndPolicyMakeOneLaunchRequest()
         {
-            // Made off xunit's synchronization context, so UI-thread subscribers run on the publisher's thread.
-            var ea = Task.Run(() => new EventAggregator()).Result;
+            // Made off xunit's synchronization context (which Mono's pool threads may also carry from an
+            // earlier test), so UI-thread subscribers run on the publisher's thread.
+            SynchronizationContext.SetSynchronizationContext(null);
+            var ea = new EventAggregator();
             var vm = new ConfigureTransferViewModel(ea);
             var launched = new List<LaunchTransferRequestInfo>();
             ea.GetEvent<LaunchTransferRequest>().Subscribe(launched.Add, ThreadOption.PublisherThread, true);

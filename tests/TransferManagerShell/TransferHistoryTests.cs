@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using Elretra.Pcmover.Contracts;
 using Elretra.Tools.Helpers;
 using Prism.Events;
@@ -47,8 +47,10 @@ namespace Elretra.Tests.TransferManagerShell
         [Fact]
         public void TheListSortsByTheChosenComputerEitherWayAndDropsARemovedEntry()
         {
-            // Made off xunit's synchronization context, so UI-thread subscribers run on the publisher's thread.
-            var ea = Task.Run(() => new EventAggregator()).Result;
+            // Made off xunit's synchronization context (which Mono's pool threads may also carry from an
+            // earlier test), so UI-thread subscribers run on the publisher's thread.
+            SynchronizationContext.SetSynchronizationContext(null);
+            var ea = new EventAggregator();
             var history = new PriorTransferCollection(ea, new Configuration(_folder), Ts);
             history.PriorTransfers.AddRange(new[] { Entry("B", "Y"), Entry("C", "X"), Entry("A", "Z") });
             var list = new PriorTransferListViewModel(new UnityContainer(), ea, history, Ts);
