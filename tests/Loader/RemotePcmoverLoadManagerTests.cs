@@ -20,7 +20,7 @@ namespace Elretra.Tests.Loader
         {
             public IDictionary LoadEnvironment;
             public LoaderInfoFlags InfoFlags;
-            public bool FailNextUnload;
+            public int FailingUnloads;
 
             public LoaderInfo GetLoaderInfo(LoaderInfoFlags flags)
             {
@@ -36,10 +36,10 @@ namespace Elretra.Tests.Loader
 
             public LoadResult Unload()
             {
-                if (FailNextUnload)
+                if (FailingUnloads > 0)
                 {
-                    FailNextUnload = false;
-                    throw new FaultException("unload failed once");
+                    FailingUnloads--;
+                    throw new FaultException("unload failed");
                 }
 
                 return LoadResult.Success;
@@ -105,12 +105,13 @@ namespace Elretra.Tests.Loader
                 Assert.Equal(Environment.GetEnvironmentVariables().Count, info.EnvironmentVariables.Count);
 
                 // One failure is retried with a new proxy.
-                service.FailNextUnload = true;
+                service.FailingUnloads = 1;
                 Assert.Equal(LoadResult.Success, manager.Unload());
                 Assert.Equal(0, notify.Stopped);
 
-                // With the service gone, the retry fails too: the service is reported stopped.
-                host.Abort();
+                // When the retry fails too, the service is reported stopped. (Not by aborting the
+                // host: Mono's listener may still accept, and the new channel then waits for ever.)
+                service.FailingUnloads = 2;
                 Assert.Equal(LoadResult.Error, manager.Unload());
                 Assert.Equal((0, 1), (notify.Started, notify.Stopped));
                 Assert.NotNull(((RemotePcmoverLoadManager)manager).LastException);
