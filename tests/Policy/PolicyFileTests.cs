@@ -117,10 +117,35 @@ namespace Elretra.Tests.Policy
             Assert.False(File.Exists(file));
         }
 
+        /// <summary>
+        /// The signer's RSA key pair, the same on every run: Mono's CopyWithPrivateKey attaches no private key
+        /// when one of its parts begins with a zero byte, as one or two generated keys in 100 do.
+        /// </summary>
+        private const string SignerKey = "<RSAKeyValue>"
+            + "<Modulus>ieZfkiXjQYm+t1WvEOlknvJ78hPOnmZYrateNAiVy9Al1amNIGITnL9/38eSZ4SkzhkgzBvUANhnLk89Emkdp0pwgiEXDcxYQAp84HtykneucGSEJcsW"
+            + "l/7ItE2aJFLF2RRsWmet9joWrk6j6fSI+86QdVNyA8rBIp61iVcMjHivtpasoUhkUoGrAw3rTxp21uLcYY+CSOAPKA5tq9aZrGF+OXUmRY8tZiE5WfC4"
+            + "EcfZgcM/h177MPzXNpyMMwPdrfAut4ez+1aff2F8x6BD+d/cnlogfcKjs4NZko/PvqHyk7isQmD00B0RgOwCPi4h6IUlqneUBrClB/pZwUcbyQ==</Modulus>"
+            + "<Exponent>AQAB</Exponent>"
+            + "<P>pzmkEBYbpmJ670iURTFFQ+Z+pUSfIUMGUy1xDEXQNyhG9cLxgpscXxykfiR7Xb289oFFWD18rYNxn2gB8nK7KQwa31LrdBX7Awi7LLFYmYKqTNiih75j"
+            + "/gAuQg3R9m/sZo4loT5TaNpQ7JIQL16WgPuZhbh/MVBz8O7PSYtNEps=</P>"
+            + "<Q>0xtZM1sCGDmSH+tNsP+lZJeeXObl+fIlpFrJSuHR02CVaLZn3gTe+xiIJm9ewk65PCSnGdQNX4bD34+BoD19KFyQjE+gdCxpNkTNwHK4HeXB8EjXOu1x"
+            + "/JguGnWDONdrk4W8chEePRUCNTAdhshSxbln8adDlUCRdv6qZZPfz2s=</Q>"
+            + "<DP>Gw/6+xd41g5t8rd+N0xn9zsgF8LpNcrRBTj/aIsLzUFZaoBn8UkE6GeMP1XMGTmRkRsOi983hCUXiEKevgvPOi9ZUfbrX9gGzVDmaa8xtXYt9U3Bz9IC"
+            + "AKMq2Um/RvCKA3bRpCyf9wINwptIv0HBfZI6ICfhfauVd9JN/YrrqC0=</DP>"
+            + "<DQ>aMxMzdfCBHCf/8R5/wIKAxPZg9kEFb6FvT9sagYMediaky7qBSd54kDdZecnrWITRq4TXhkMwn1OQ28kNH4R4bWB9IWa69EYMd6aHY1VpVHnovcmEZTK"
+            + "X1DUokHv8InQV52uXRnuXvhM7kaCgeR0Yr+VwDr+q9sv21i1ElQEaR0=</DQ>"
+            + "<InverseQ>nKTa6LtKxob6xL91FahgjWkVBndlfI/gnr0YvDjiNMh/pCnKsSmoH1GOYMzCzQsk1n89XlcwhGpr0ZBsBtELxuGxAD3LDpWafzjWgFYug9ScS5cMje/g"
+            + "mvrFGKbrdkqo1PvVw5LcJPBaNcvaMRrP6SPUolHDoHw+3ZMMaZiI1Hw=</InverseQ>"
+            + "<D>gvVSwZpVjYHgqn8muGrNcd1aM/T3fZo4kQVzevrEN0A/Df/s1FoPwgZizAPdV42ybT+T1AKBfSQGKQZ7Oya0UJDy88G1AReUn4zWNuFFVy9ta7MphDKw"
+            + "DDycIg6oWeJ5ncQ1ek2H+ZQEwhhQtffStz/eFG3gkxVUASqzv+/5LNRwz3U/XczCftmStlZKfBZuYgPTTQroBOA8pz5k+7xmSxc7pdc6Bhqyr4U2XEBM"
+            + "spBuY8xEZqiGWjFp7tIq8jmXxpicoyrUt5kL0D6Xen7ywZcKWS9CKgAUQILwRCwrA94trkoACoWVZQihM4XJATgU64EcXjoB/MNYTfjvEu7Q+Q==</D>"
+            + "</RSAKeyValue>";
+
         /// <summary> A self-signed RSA certificate with its private key (DER written here; Mono has no CertificateRequest). </summary>
         private static X509Certificate2 CreateSelfSignedCertificate(string subject)
         {
-            var rsa = new RSACryptoServiceProvider(2048);
+            var rsa = new RSACryptoServiceProvider();
+            rsa.FromXmlString(SignerKey);
             var key = rsa.ExportParameters(false);
             byte[] sha256WithRsa = Der(0x30, Der(0x06, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x0B), Der(0x05, new byte[0]));
             byte[] name = Der(0x30, Der(0x31, Der(0x30, Der(0x06, 0x55, 0x04, 0x03), Der(0x0C, Encoding.UTF8.GetBytes(subject.Substring(3))))));
