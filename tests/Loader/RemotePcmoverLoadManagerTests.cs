@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure;
 using Elretra.Pcmover.Hosts.RemotePcmoverLoader;
 using Elretra.PcmoverLoad.Contracts;
@@ -85,6 +86,11 @@ namespace Elretra.Tests.Loader
                 var h = new PcmoverLoaderServiceServiceHost(service, new LlTraceSource("Test"));
                 h.Endpoints.Clear();
                 h.Endpoints.Add(endpoint);
+                // One session at a time: Mono's listener then takes the retry's connection only once the
+                // closed session is gone. Else it may take it while the closed session is still listed,
+                // fail on that session's closed socket and drop the connection, whose open then waits
+                // for ever.
+                h.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1 });
                 return h;
             }, true);
             var notify = new FakeNotify();
