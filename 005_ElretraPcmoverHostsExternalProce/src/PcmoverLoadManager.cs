@@ -165,7 +165,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                             var varname = entry.Key.ToString().ToUpper();
                             if (!EnvLookup.Excluded6432Vars.Contains(varname) && varname != "PATH")
                             {
-                                startInfo.Environment.Add(varname, entry.Value.ToString());
+                                startInfo.Environment[varname] = entry.Value.ToString();
                             }
                         }
                     }
@@ -226,6 +226,11 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                 catch (Exception e)
                 {
                     this.Ts.TraceException(e, nameof(this.Load));
+                    if (this._state == LoadState.WaitForLoad)
+                    {
+                        this._state = LoadState.NotLoaded;
+                    }
+
                     return LoadResult.UnspecifiedError;
                 }
             }
