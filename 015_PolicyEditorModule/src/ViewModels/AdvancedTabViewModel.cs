@@ -245,13 +245,14 @@ namespace PolicyEditorModule.ViewModels
 			FileFilters = new ObservableCollection<FileFilter>(policyToUse.sectionAdvancedPolicy.FileFilters);
 			if (setDefault)
 			{
-				// The list is new, but the FileFilter objects are the same instances
-				// UnchangedPolicy holds.
+				// The list is new and holds FileFilter copies, so later edits do not change
+				// UnchangedPolicy's objects.
 				policy.sectionAdvancedPolicy.FileFilters = new List<FileFilter>();
 				foreach (var p in FileFilters)
 				{
-					policy.sectionAdvancedPolicy.FileFilters.Add(p);
+					policy.sectionAdvancedPolicy.FileFilters.Add(new FileFilter(p.filter, p.transfer, p.target));
 				}
+				FileFilters = new ObservableCollection<FileFilter>(policy.sectionAdvancedPolicy.FileFilters);
 			}
 
 			// An empty settings list is filled with the defaults, e.g. on first load.
@@ -521,6 +522,8 @@ namespace PolicyEditorModule.ViewModels
 			OldDriveLocation = string.Empty;
 			NewDriveLocation = string.Empty;
 			IsDriveExcluded = false;
+			// Clearing the selection means Ok finds no existing mapping and adds a new one.
+			SelectedDrive = null;
 
 			IsDrivePopupOpen = true;
 		}
