@@ -100,8 +100,17 @@ namespace PolicyEditorModule.ViewModels
 
             // Assigns the policy's own collection rather than a copy, so removing or replacing
             // items changes the policy list directly. After a reset with setDefault, the edited
-            // policy and UnchangedPolicy hold the same collection instance.
-            Applications = pagePolicy.sectionApplicationsPolicy.Applications;
+            // policy gets its own copy of the UnchangedPolicy items.
+            var pageApplications = pagePolicy.sectionApplicationsPolicy.Applications;
+            Applications = setDefault && pageApplications != null
+                ? new ObservableCollection<Application>(pageApplications.Select(x => new Application
+                {
+                    Id = x.Id,
+                    Name = x.Name,
+                    Publisher = x.Publisher,
+                    Selected = x.Selected
+                }))
+                : pageApplications;
         }
 
         /// <summary>
