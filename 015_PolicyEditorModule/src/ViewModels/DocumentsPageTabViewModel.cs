@@ -359,7 +359,8 @@ namespace PolicyEditorModule.ViewModels
                 Folders[SelectedIndex] = new RedirectionData
                 {
                     Path = _OriginalFolderRedirection.Path,
-                    Target = _OriginalFolderRedirection.Target
+                    Target = _OriginalFolderRedirection.Target,
+                    Transfer = !string.IsNullOrWhiteSpace(_OriginalFolderRedirection.Target)
                 };
             }
 
