@@ -395,9 +395,8 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
                 if ((values[0] as PasswordBox).Password.Equals((values[1] as PasswordBox).Password))
                 {
                     PasswordBox pw = values[0] as PasswordBox;
-                    // The password is stored before the length check below, which returns early
-                    // without clearing the boxes or closing the popup.
-                    VanPassword = pw.Password;
+                    // The length check below returns early without storing the password,
+                    // clearing the boxes or closing the popup.
 
 					// check if the user is trying to save an empty password.
                     // If they are, they want a settings only van, which is correct when the password is empty
@@ -406,6 +405,8 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
                         await MessageBox.ShowDialogAsync(container, eventAggregator, ErrorVanPasswordLength, ERROR, MBType.OK, MessageBoxImage.Error, MessageBoxResult.None);
                         return;
                     }
+
+                    VanPassword = pw.Password;
 
                     // Passwords are good so reset them both
                     (values[0] as PasswordBox).Clear();
@@ -461,7 +462,7 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
                 {
                     // The JSON is encrypted here because the GCS setters store their value without
                     // encrypting it.
-                    GCSServiceAccount = Tools.Encryptor.Encrypt(json, policy.enginePolicy.Connection.File.GCSSettings.ClientSecret.fips);
+                    GCSServiceAccount = Tools.Encryptor.Encrypt(json, policy.enginePolicy.Connection.File.GCSSettings.ServiceAccount.fips);
                 }
                 else if (parameter == "OAuth2")
                 {
