@@ -315,9 +315,14 @@ namespace PolicyEditorModule.ViewModels
             // FilesBasedTransferPage Properties
             FbtOldSelected = ConvertTristateToThreeState(pPol.filesBasedTransferPagePolicy.FbtOldSelected);
             FbtTransferFile = pPol.filesBasedTransferPagePolicy.FbtTransferFile;
-            // Copies the policy list into a new collection, and the setter stores that collection
-            // back into the policy.
-            Transfers = new ObservableCollection<FileBasedTransferData>(pPol.filesBasedTransferPagePolicy.TransferList);
+            // Copies the policy list and its entries into a new collection, and the setter stores
+            // that collection back into the policy.
+            Transfers = new ObservableCollection<FileBasedTransferData>(pPol.filesBasedTransferPagePolicy.TransferList.Select(t => new FileBasedTransferData()
+            {
+                Source = t.Source,
+                Target = t.Target,
+                File = t.File
+            }));
 
             // Toolbox Properties
             _RefreshComplete = true;
