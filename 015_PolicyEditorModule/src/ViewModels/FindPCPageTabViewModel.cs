@@ -308,6 +308,8 @@ namespace PolicyEditorModule.ViewModels
             {
                 // When editing, the old pair is removed first so that an unchanged source name is
                 // not reported as a duplicate of itself.
+                var originalPair = SelectedMachinePair;
+                int originalIndex = originalPair != null ? MachineMappings.IndexOf(originalPair) : -1;
                 if (SelectedMachinePair != null)
                     MachineMappings.Remove(SelectedMachinePair);
                 SelectedMachinePair = new MachinePair();
@@ -319,9 +321,11 @@ namespace PolicyEditorModule.ViewModels
                     MachineMappings.Add(SelectedMachinePair);
                 else
                 {
-                    // On a duplicate, an edited pair stays removed from the list and the popup
+                    // On a duplicate, an edited pair is put back in its place and the popup
                     // stays open.
-                    SelectedMachinePair = null;
+                    if (originalIndex >= 0)
+                        MachineMappings.Insert(originalIndex, originalPair);
+                    SelectedMachinePair = originalPair;
                     WPFMessageBox.ShowDialogAsync(container, eventAggregator,
                         Properties.Resources.FPCAlreadyExists, Properties.Resources.ERROR, PopupEvents.MBType.OK).ConfigureAwait(false);
                     return;
