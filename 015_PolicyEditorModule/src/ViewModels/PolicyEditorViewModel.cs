@@ -159,6 +159,10 @@ namespace PolicyEditorModule.ViewModels
                 {
                     FileName = string.Empty;
                     IsEditorVisible = false;
+                    policy = null;
+                    IsSavable = false;
+                    OnSavePolicy.RaiseCanExecuteChanged();
+                    OnSaveAsPolicy.RaiseCanExecuteChanged();
                     await WPFMessageBox.ShowDialogAsync(container, eventAggregator, Resources.ErrorCantOpenType, Resources.ERROR, PopupEvents.MBType.OK, MessageBoxImage.Warning);
                     return;
                 }
@@ -170,6 +174,10 @@ namespace PolicyEditorModule.ViewModels
                     {
                         FileName = string.Empty;
                         IsEditorVisible = false;
+                        policy = null;
+                        IsSavable = false;
+                        OnSavePolicy.RaiseCanExecuteChanged();
+                        OnSaveAsPolicy.RaiseCanExecuteChanged();
                         await WPFMessageBox.ShowDialogAsync(container, eventAggregator, Resources.ErrorCantOpenSignature, Resources.ERROR, PopupEvents.MBType.OK, MessageBoxImage.Warning);
                         return;
                     }
@@ -207,6 +215,9 @@ namespace PolicyEditorModule.ViewModels
                 // Clearing policy disables both save commands through their null checks.
                 policy = null;
                 IsEditorVisible = false;
+                IsSavable = false;
+                OnSavePolicy.RaiseCanExecuteChanged();
+                OnSaveAsPolicy.RaiseCanExecuteChanged();
             }
 
         }
