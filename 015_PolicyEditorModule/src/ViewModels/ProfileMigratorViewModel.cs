@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using UserDetail = Elretra.Pcmover.Contracts.UserDetail;
@@ -171,7 +172,9 @@ namespace PolicyEditorModule.ViewModels
             if (setDefault && UserMappings != null)
                 UserMappings.Clear();
 
-            UserMappings = new ObservableCollection<UserMap>(policy.profileMigratorPagePolicy.Mappings);
+            UserMappings = setDefault
+                ? new ObservableCollection<UserMap>(policy.profileMigratorPagePolicy.Mappings.Select(CopyMapping))
+                : new ObservableCollection<UserMap>(policy.profileMigratorPagePolicy.Mappings);
 
             SetTabImage();
 
@@ -450,6 +453,17 @@ namespace PolicyEditorModule.ViewModels
             }
 
             return false;
+        }
+
+        private static UserMap CopyMapping(UserMap m)
+        {
+            return new UserMap
+            {
+                Old = m.Old == null ? null : new UserDetail { FriendlyName = m.Old.FriendlyName, UserType = m.Old.UserType },
+                New = m.New == null ? null : new UserDetail { FriendlyName = m.New.FriendlyName, UserType = m.New.UserType },
+                DontMigrate = m.DontMigrate,
+                CreatedUserPassword = m.CreatedUserPassword
+            };
         }
 
         private static UserMap Find(ObservableCollection<UserMap> list, string value)
