@@ -283,6 +283,7 @@ namespace PolicyEditorModule.ViewModels
                 FolderMappings.Remove(SelectedMapping);
             }
 
+            CheckAutoNavigation();
             SetTabImage();
         }
         #endregion
