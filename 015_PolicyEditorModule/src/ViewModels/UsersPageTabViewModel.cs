@@ -10,6 +10,7 @@ using Prism.Events;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -301,9 +302,11 @@ namespace PolicyEditorModule.ViewModels
             var p = setDefault ? UnchangedPolicy : policy;
 
             IsPageDisplayed = p.sectionUsersPolicy.IsPageDisplayed;
-            // Takes a copy of the source list, so on Reset the live policy gets its own list
-            // separate from the defaults snapshot.
-            UserMappings = new ObservableCollection<UserMap>(p.sectionUsersPolicy.Mappings);
+            // Takes a copy of the source list, and on Reset of each mapping too, so the live policy
+            // gets its own list and mappings separate from the defaults snapshot.
+            UserMappings = new ObservableCollection<UserMap>(setDefault
+                ? p.sectionUsersPolicy.Mappings.Select(CopyMapping)
+                : p.sectionUsersPolicy.Mappings);
             LogonDays = p.enginePolicy.UserMap.LogonDays;
         }
 
@@ -313,6 +316,17 @@ namespace PolicyEditorModule.ViewModels
             // defaults.
             IsModified = Changed(UnchangedPolicy?.sectionUsersPolicy, policy?.sectionUsersPolicy)
                 || UnchangedPolicy?.enginePolicy.UserMap.LogonDays != policy?.enginePolicy.UserMap.LogonDays;
+        }
+
+        private static UserMap CopyMapping(UserMap m)
+        {
+            return new UserMap
+            {
+                Old = m.Old == null ? null : new UserDetail { FriendlyName = m.Old.FriendlyName, UserType = m.Old.UserType },
+                New = m.New == null ? null : new UserDetail { FriendlyName = m.New.FriendlyName, UserType = m.New.UserType },
+                DontMigrate = m.DontMigrate,
+                CreatedUserPassword = m.CreatedUserPassword
+            };
         }
 
         private static bool Contains(ObservableCollection<UserMap> list, string value)
