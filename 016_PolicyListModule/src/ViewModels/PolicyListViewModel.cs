@@ -388,7 +388,7 @@ namespace PolicyListModule.ViewModels
                         // entry stays out of the list until the next GetPolicies.
                         File.Delete(policyFileName.FilePath);
                     }
-                    catch (IOException e)
+                    catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                     {
 
                         await WPFMessageBox.ShowDialogAsync(container, eventAggregator, global::PolicyListModule.Properties.Resources.FileNotDelete, global::PolicyListModule.Properties.Resources.ERROR, PopupEvents.MBType.OK, MessageBoxImage.Hand, MessageBoxResult.None);
