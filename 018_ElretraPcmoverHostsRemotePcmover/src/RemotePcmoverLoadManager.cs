@@ -24,6 +24,7 @@ namespace Elretra.Pcmover.Hosts.RemotePcmoverLoader
     {
         private readonly string _pcmoverLoadServicePath = "pcmoverloaderservice/v2.0041/load";
         PcmoverLoaderClient<IPcmoverLoaderService> _loadProxy;
+        private readonly object _proxyLock = new object();
         private readonly IServiceNotify _serviceNotify;
         public Exception LastException { get; private set; }
         readonly LlTraceSource Ts;
@@ -112,17 +113,23 @@ namespace Elretra.Pcmover.Hosts.RemotePcmoverLoader
 
         private void CloseLoadProxy()
         {
-            CodeHelper.trycatch(() => _loadProxy?.Close());
-            _loadProxy = null;
+            lock (_proxyLock)
+            {
+                CodeHelper.trycatch(() => _loadProxy?.Close());
+                _loadProxy = null;
+            }
             Ts.TraceInformation("Load proxy closed");
             _serviceNotify.OnServiceStopped();
         }
         /// <summary>
         /// Runs the code once. On any failure it replaces the proxy and runs the code a second
-        /// time. A second failure goes to the caller, whose catch drops the proxy.
+        /// time. A second failure goes to the caller, whose catch drops the proxy. Calls still run
+        /// at the same time; only the replacement is locked, and a proxy that another call has
+        /// already replaced is left as it is.
         /// </summary>
         private void TryCallingProxy(Action code)
         {
+            var proxy = _loadProxy;
             try
             {
                 code();
@@ -130,12 +137,18 @@ namespace Elretra.Pcmover.Hosts.RemotePcmoverLoader
             catch(Exception ex)
             {
                 Ts.TraceException(ex);
-                try
+                lock (_proxyLock)
                 {
-                    _loadProxy?.Close();
+                    if (_loadProxy == proxy || _loadProxy == null)
+                    {
+                        try
+                        {
+                            _loadProxy?.Close();
+                        }
+                        catch { }
+                        _loadProxy = CreateLoadProxy();
+                    }
                 }
-                catch { }
-                _loadProxy = CreateLoadProxy();
                 code();
             }
         }
