@@ -391,9 +391,10 @@ namespace TransferManager.ControlTransfer.ViewModels
         /// </summary>
         public void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback)
         {
-            // Navigations that carry a Uri return without calling continuationCallback.
+            // Navigations that carry a Uri are allowed to proceed.
             if (navigationContext.Uri != null)
             {
+                continuationCallback(true);
                 return;
             }
             continuationCallback(false);
