@@ -105,8 +105,8 @@ namespace TransferManager.MockServices
                     Info.StartTimeUtc = DateTime.UtcNow;
                 }
 
-                // The async lambda makes StartNew return a task of a task, so _task completes at
-                // the first await inside RunAsync rather than when the work ends.
+                // The async lambda makes StartNew return a task of a task, so it is unwrapped and
+                // _task completes when the work ends rather than at the first await inside RunAsync.
                 _task = Task.Factory.StartNew(async () => // async anonymous delegate
                 {
                     try
@@ -157,7 +157,7 @@ namespace TransferManager.MockServices
                     }
                 },
                 CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default
-                );
+                ).Unwrap();
                 return true;
             }
             catch (Exception e) // should not happen
@@ -216,7 +216,7 @@ namespace TransferManager.MockServices
 
         /// <summary>
         /// Cancels, then waits for the task taken under the lock; the returned _bDone can be false
-        /// if the task never started or is still awaiting RunAsync.
+        /// if the task never started.
         /// </summary>
         public bool stop()
         {
