@@ -102,13 +102,13 @@ namespace TransferManager.PcmMonitors.Computers
         }
 
         /// <summary>
-        /// A reboot is shown as needed only when there is no transfer, the monitor reports one,
-        /// Pcmover is reachable, and Pcmover is not the live state source. Callers must make sure
-        /// Monitor is not null.
+        /// A reboot is shown as needed only when there is a monitor and no transfer, the monitor
+        /// reports one, Pcmover is reachable, and Pcmover is not the live state source.
         /// </summary>
         private bool DetermineRebootRequired()
         {
-            return (Monitor.Transfer == null && 
+            return (Monitor != null &&
+                Monitor.Transfer == null && 
                 Monitor.RebootRequired &&
                 !Monitor.IsPcmoverInaccessible &&
                 Monitor.MonitorState.State != PcmMonitorState.MonitorState.UsePcmoverState);
@@ -121,7 +121,7 @@ namespace TransferManager.PcmMonitors.Computers
             {
                 if (_state != value)
                 {
-                    Monitor.TraceInformation(_state + " -> " + value, nameof(State));
+                    Monitor?.TraceInformation(_state + " -> " + value, nameof(State));
                     SetProperty(ref _state, value);
                 }
             }
@@ -278,6 +278,7 @@ namespace TransferManager.PcmMonitors.Computers
                 case nameof(PcmMonitor.RebootRequired):
                 case nameof(PcmMonitor.IsPcmoverInaccessible):
                     CalculateRebootRequired();
+                    CalculateState();
                     break;
                 case nameof(PcmMonitor.MachineName):
                     RaisePropertyChanged(nameof(MachineName));
