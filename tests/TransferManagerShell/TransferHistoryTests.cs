@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading;
 using Elretra.Pcmover.Contracts;
 using Elretra.Tools.Helpers;
@@ -70,6 +72,23 @@ namespace Elretra.Tests.TransferManagerShell
             Assert.Equal(new[] { "A", "C" }, OldNames());
             Assert.Equal(2, list.NumTotalTransfers);
             Assert.Equal(2, list.NumDisplayedTransfers);
+        }
+
+        [Fact]
+        public void AnOldHistoryFileStaysWhenItsConversionCannotBeSaved()
+        {
+            var oldFile = Path.Combine(_folder, "TransferHistory.dat");
+            using (var stream = File.Create(oldFile))
+            {
+                new DataContractSerializer(typeof(List<PriorTransferModel>)).WriteObject(stream, new List<PriorTransferModel>());
+            }
+            // A folder where the XML history goes: it cannot be read, so the old file is converted, and it
+            // cannot be written.
+            Directory.CreateDirectory(Path.Combine(_folder, "TransferHistory.xml"));
+
+            new PriorTransferCollection(new EventAggregator(), new Configuration(_folder), Ts);
+
+            Assert.True(File.Exists(oldFile));
         }
     }
 }

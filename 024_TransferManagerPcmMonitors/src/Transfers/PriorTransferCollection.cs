@@ -28,6 +28,7 @@ namespace TransferManager.PcmMonitors.Transfers
         private IEventAggregator _eventAggregator;
         private LlTraceSource _ts;
         private string _historyFileName;
+        private bool _lastSaveSucceeded;
         /// <summary>
         /// Loads the XML history; only if that fails is the older .dat file read, written out as
         /// XML and then deleted, so the conversion runs once.
@@ -43,9 +44,12 @@ namespace TransferManager.PcmMonitors.Transfers
                 if (LoadOldTransferHistory(historyFileName))
                 {
                     SaveTransferHistory();
-                    // Deleted only after a successful read; if saving fails inside the wrapper the
-                    // data is still lost from disk.
-                    File.Delete(historyFileName);
+                    // Deleted only after a successful read and a successful save, so a failed save
+                    // keeps the old file on disk.
+                    if (_lastSaveSucceeded)
+                    {
+                        File.Delete(historyFileName);
+                    }
                 }
             }
             // subscribe to live transfer start and transfer end events
@@ -111,6 +115,7 @@ namespace TransferManager.PcmMonitors.Transfers
         }
         public void SaveTransferHistory()
         {
+            _lastSaveSucceeded = false;
             // Errors are logged by the wrapper and not thrown, so a failed save never stops event
             // handling.
             CodeHelper.trycatch(_ts, () =>
@@ -129,6 +134,7 @@ namespace TransferManager.PcmMonitors.Transfers
                         xmlser.WriteObject(writer, PriorTransfers);
                     }
                 }
+                _lastSaveSucceeded = true;
             }
             );
         }
