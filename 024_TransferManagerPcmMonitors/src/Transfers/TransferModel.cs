@@ -154,7 +154,7 @@ namespace TransferManager.PcmMonitors.Transfers {
             OnAnalysisChanged(OldMachine);
         }
         ~TransferModel() {
-            Dispose();
+            Dispose(false);
         }
         #endregion Construction and Destruction
 
@@ -307,7 +307,12 @@ namespace TransferManager.PcmMonitors.Transfers {
         /// unchanged value.
         /// </summary>
         public void Dispose() {
-            DriveTransfer = null;
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+        private void Dispose(bool disposing) {
+            // Managed members are touched only on an explicit Dispose, never from the finalizer.
+            if (disposing) DriveTransfer = null;
         }
         public override string ToString() {
             return $"{base.ToString()} ({_id})";
