@@ -310,7 +310,9 @@ namespace TransferManager.PcmMonitors.Transfers {
 
         private void OnMonitorRemoved(PcmMonitor mon) {
             Ts.TraceCaller(mon.HostName);
+            var transfer = mon.Transfer;
             RemoveMonFromTransfer(mon);
+            transfer?.OnAnalysisChanged(mon);
         }
 
         public List<TransferModel> GetTransferList() {
