@@ -80,6 +80,7 @@ namespace TransferManager.PcmMonitors.Transfers
             RaisePropertyChanged(nameof(HasAny));
             RaisePropertyChanged(nameof(HasOnlyOne));
             RaisePropertyChanged(nameof(HasTwo));
+            RaisePropertyChanged(nameof(Title));
         }
         /// <summary>
         /// If the TT is on only machine, this gets or sets it, else...
