@@ -219,8 +219,7 @@ namespace TransferManager.Transfers.ViewModels
 
             Transfer = transferModel;
             Transfer.PropertyChanged += TransferModel_PropertyChanged;
-            // Both setters subscribe to change events; Dispose only clears DriveTransfer, not
-            // MasterMonitor.
+            // Both setters subscribe to change events; Dispose clears both.
             MasterMonitor = Transfer.Master;
             DriveTransfer = Transfer.DriveTransfer;
 
@@ -230,6 +229,7 @@ namespace TransferManager.Transfers.ViewModels
             SelectMonitorCommand = new DelegateCommand<PcmMonitor>(SelectMonitorExecute, SelectMonitorCanExecute);
             // Spinner state is computed first because its setter recomputes State as well.
             CalculateSpinnerState();
+            CalculateState();
             CalculateControlledState();
         }
 
@@ -237,6 +237,7 @@ namespace TransferManager.Transfers.ViewModels
         {
             if(Transfer != null) Transfer.PropertyChanged -= TransferModel_PropertyChanged;
             DriveTransfer = null;
+            MasterMonitor = null;
         }
 
         public override string ToString()
@@ -255,6 +256,7 @@ namespace TransferManager.Transfers.ViewModels
                 // drives the spinner.
                 case nameof(TransferModel.DriveTransfer):
                     DriveTransfer = Transfer.DriveTransfer;
+                    CalculateSpinnerState();
                     CalculateControlledState();
                     break;
                 case nameof(TransferModel.HasController):
