@@ -523,7 +523,7 @@ namespace PolicyEditorModule.ViewModels
         /// <param name="setDefault">if set to <c>true</c> [set default].</param>
         public override void RefreshPage(bool setDefault)
         {
-            var pagePolicy = setDefault ? UnchangedPolicy : policy;
+            var pagePolicy = setDefault ? UnchangedPolicy.Clone() : policy;
             // Each list is copied into a new collection and assigned through the policy setter.
             // The policy then holds the new collection, and later edits go to it.
             Folders = new ObservableCollection<RedirectionData>(pagePolicy.sectionDocumentsPolicy.Folders);

@@ -139,7 +139,7 @@ namespace PolicyEditorModule.ViewModels
 
         public override void RefreshPage(bool setDefault)
         {
-            var policy = setDefault ? UnchangedPolicy : this.policy;
+            var policy = setDefault ? UnchangedPolicy.Clone() : this.policy;
 
             IsPageDisplayed = policy.selectImagePagePolicy.IsPageDisplayed;
             SiSingleSelected = policy.selectImagePagePolicy.SiSingleSelected;

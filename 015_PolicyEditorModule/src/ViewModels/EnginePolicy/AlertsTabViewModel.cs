@@ -222,7 +222,7 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
         public override void RefreshPage(bool setDefault)
         { 
         
-            DefaultPolicy pc = setDefault == true ? UnchangedPolicy : policy;
+            DefaultPolicy pc = setDefault == true ? UnchangedPolicy.Clone() : policy;
             Name = pc.enginePolicy.Alerts.Name;
             Email = pc.enginePolicy.Alerts.Email;
             Message = pc.enginePolicy.Alerts.Message;

@@ -203,7 +203,7 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
         public override void RefreshPage(bool setDefault)
         { 
         
-            DefaultPolicy pc = setDefault == true ? UnchangedPolicy : policy;
+            DefaultPolicy pc = setDefault == true ? UnchangedPolicy.Clone() : policy;
             MigrateByDefault = pc.enginePolicy.AppSel.MigrateByDefault;
             MigrateUntested = pc.enginePolicy.AppSel.MigrateUntested;
             // The view binds to a new collection built from the list in the policy, not to that

@@ -186,7 +186,7 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
 
         public override void RefreshPage(bool setDefault)
         {
-            DefaultPolicy pc = setDefault == true ? UnchangedPolicy : policy;
+            DefaultPolicy pc = setDefault == true ? UnchangedPolicy.Clone() : policy;
             // Because AutoRun belongs to enginePolicy, the setter writes back through the
             // enginePolicy object.
             RunSettings = new ObservableCollection<DefaultPolicy.Run>(pc.enginePolicy.AutoRun);

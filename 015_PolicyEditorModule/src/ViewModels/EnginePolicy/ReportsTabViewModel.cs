@@ -413,7 +413,7 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
         #region Supporting methods
         public override void RefreshPage(bool setDefault)
         {
-            DefaultPolicy refresh = (setDefault) ? UnchangedPolicy : policy;
+            DefaultPolicy refresh = (setDefault) ? UnchangedPolicy.Clone() : policy;
             // A missing enginePolicy gives null for these three, but the Summary and Detail lines
             // below still dereference it and would throw.
             Format = refresh.enginePolicy?.Reports.Format;
