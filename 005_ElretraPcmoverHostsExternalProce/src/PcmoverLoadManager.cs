@@ -91,8 +91,8 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
             if (flags.HasFlag(LoaderInfoFlags.PcmoverPath))
             {
                 loaderInfo.PcmoverPath = this.Path;
-                var context = ServiceSecurityContext.Current?.WindowsIdentity; // this should be the identity loaded out of the provided token
-                using (context?.Impersonate())
+                var identity = ServiceSecurityContext.Current?.WindowsIdentity; // this should be the identity loaded out of the provided token
+                using (identity?.Impersonate())
                 {
                     loaderInfo.IsPcmoverAccessible = this.IsAccessible(this.Path);
                 }

@@ -393,10 +393,10 @@ namespace AzureRelaySetup.ViewModels
             try
             {
                 Elretra.Tools.Helpers.Wcf.AzureRelay.AzureRelayData data;
-                using (StreamReader sw = File.OpenText(path))
+                using (StreamReader reader = File.OpenText(path))
                 {
                     JsonSerializer serializer = new JsonSerializer();
-                    data = (Elretra.Tools.Helpers.Wcf.AzureRelay.AzureRelayData)serializer.Deserialize(sw, typeof(Elretra.Tools.Helpers.Wcf.AzureRelay.AzureRelayData));
+                    data = (Elretra.Tools.Helpers.Wcf.AzureRelay.AzureRelayData)serializer.Deserialize(reader, typeof(Elretra.Tools.Helpers.Wcf.AzureRelay.AzureRelayData));
                     // An empty file deserializes to null.
                     if (data is null)
                     {

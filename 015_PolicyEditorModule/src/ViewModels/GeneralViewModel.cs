@@ -242,24 +242,24 @@ namespace PolicyEditorModule.ViewModels
         /// A property added to this tab must also be compared here, or edits to it will not flag
         /// the tab.
         /// </summary>
-        private bool Changed(DefaultPolicy P)
+        private bool Changed(DefaultPolicy unchangedPolicy)
         {
-            if (policy.IsComplete != P.IsComplete) return true;
-            if (policy.DoRecord != P.DoRecord) return true;
-            if (policy.GnSimMode != P.GnSimMode) return true;
-            if (policy.MinUI != P.MinUI) return true;
-            if (policy.HideUI != P.HideUI) return true;
-            if (policy.StartOnAdvancedOptionsPage != P.StartOnAdvancedOptionsPage) return true;
-            if (policy.ShowUserGuideButton != P.ShowUserGuideButton) return true;
-            if (policy.ShowReportsButton != P.ShowReportsButton) return true;
-            if (policy.PolicyType != P.PolicyType) return true;
-            if (policy.SuppressMessageBoxes != P.SuppressMessageBoxes) return true;
-            if (policy.filesBasedTransferProgressPagePolicy.IsPageDisplayed != P.filesBasedTransferProgressPagePolicy.IsPageDisplayed) return true;
-            if (policy.transferEverythingProgressPagePolicy.IsPageDisplayed != P.transferEverythingProgressPagePolicy.IsPageDisplayed) return true;
-            if (policy.downloadManagerPagePolicy.IsPageDisplayed != P.downloadManagerPagePolicy.IsPageDisplayed) return true;
-            if (policy.ShowSerialNumberInfo != P.ShowSerialNumberInfo) return true;
-            if (policy.transferEverythingPagePolicy.IsPageDisplayed != P.transferEverythingPagePolicy.IsPageDisplayed) return true;
-            if (policy.filesBasedTransferProgressPagePolicy.SuppressUnloadDialogs != P.filesBasedTransferProgressPagePolicy.SuppressUnloadDialogs) return true;
+            if (policy.IsComplete != unchangedPolicy.IsComplete) return true;
+            if (policy.DoRecord != unchangedPolicy.DoRecord) return true;
+            if (policy.GnSimMode != unchangedPolicy.GnSimMode) return true;
+            if (policy.MinUI != unchangedPolicy.MinUI) return true;
+            if (policy.HideUI != unchangedPolicy.HideUI) return true;
+            if (policy.StartOnAdvancedOptionsPage != unchangedPolicy.StartOnAdvancedOptionsPage) return true;
+            if (policy.ShowUserGuideButton != unchangedPolicy.ShowUserGuideButton) return true;
+            if (policy.ShowReportsButton != unchangedPolicy.ShowReportsButton) return true;
+            if (policy.PolicyType != unchangedPolicy.PolicyType) return true;
+            if (policy.SuppressMessageBoxes != unchangedPolicy.SuppressMessageBoxes) return true;
+            if (policy.filesBasedTransferProgressPagePolicy.IsPageDisplayed != unchangedPolicy.filesBasedTransferProgressPagePolicy.IsPageDisplayed) return true;
+            if (policy.transferEverythingProgressPagePolicy.IsPageDisplayed != unchangedPolicy.transferEverythingProgressPagePolicy.IsPageDisplayed) return true;
+            if (policy.downloadManagerPagePolicy.IsPageDisplayed != unchangedPolicy.downloadManagerPagePolicy.IsPageDisplayed) return true;
+            if (policy.ShowSerialNumberInfo != unchangedPolicy.ShowSerialNumberInfo) return true;
+            if (policy.transferEverythingPagePolicy.IsPageDisplayed != unchangedPolicy.transferEverythingPagePolicy.IsPageDisplayed) return true;
+            if (policy.filesBasedTransferProgressPagePolicy.SuppressUnloadDialogs != unchangedPolicy.filesBasedTransferProgressPagePolicy.SuppressUnloadDialogs) return true;
             return false;
         }
     }

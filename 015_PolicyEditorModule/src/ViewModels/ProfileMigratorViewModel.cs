@@ -229,13 +229,13 @@ namespace PolicyEditorModule.ViewModels
         {
             // Copies only FriendlyName into fresh objects so edits in the popup cannot change the
             // snapshot.
-            UserDetail b = new UserDetail { FriendlyName = SelectedUserPair.New.FriendlyName };
-            UserDetail a = new UserDetail { FriendlyName = SelectedUserPair.Old.FriendlyName };
+            UserDetail newUser = new UserDetail { FriendlyName = SelectedUserPair.New.FriendlyName };
+            UserDetail oldUser = new UserDetail { FriendlyName = SelectedUserPair.Old.FriendlyName };
 
             _OriginalMapping = new UserMap()
             {
-                Old = a,
-                New = b,
+                Old = oldUser,
+                New = newUser,
                 DontMigrate = SelectedUserPair.DontMigrate
             };
 

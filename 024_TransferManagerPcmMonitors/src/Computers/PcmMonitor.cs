@@ -882,30 +882,30 @@ namespace TransferManager.PcmMonitors.Computers
         {
             // Only State, HasController and NumCallbacksPending are compared. A status that
             // differs in other fields alone is dropped and not stored.
-            var cnt = "";
+            var changes = "";
             if (MonitorState.PcmoverStatusInfo.State != statusInfo.State)
-                cnt = $"{MonitorState.PcmoverStatusInfo.State} -> {statusInfo.State} ";
+                changes = $"{MonitorState.PcmoverStatusInfo.State} -> {statusInfo.State} ";
             if (MonitorState.PcmoverStatusInfo.HasController != statusInfo.HasController)
-                cnt += $"HasController {MonitorState.PcmoverStatusInfo.HasController} -> {statusInfo.HasController}";
+                changes += $"HasController {MonitorState.PcmoverStatusInfo.HasController} -> {statusInfo.HasController}";
             if (MonitorState.PcmoverStatusInfo.NumCallbacksPending != statusInfo.NumCallbacksPending)
-                cnt += $"Callbacks {MonitorState.PcmoverStatusInfo.NumCallbacksPending} -> {statusInfo.NumCallbacksPending}";
-            if (cnt == "") return;
+                changes += $"Callbacks {MonitorState.PcmoverStatusInfo.NumCallbacksPending} -> {statusInfo.NumCallbacksPending}";
+            if (changes == "") return;
 
-            TraceVerbose(cnt);
+            TraceVerbose(changes);
             MonitorState.PcmoverStatusInfo = statusInfo;
             OnTransferChange(null);
         }
         private void OnDownloadStateChanged(DownloadStatusInfo statusInfo)
         {
             // Download status compares only State and HasController.
-            var cnt = "";
+            var changes = "";
             if (MonitorState.DownloadStatusInfo.State != statusInfo.State)
-                cnt = $"{MonitorState.DownloadStatusInfo.State} -> {statusInfo.State} ";
+                changes = $"{MonitorState.DownloadStatusInfo.State} -> {statusInfo.State} ";
             if (MonitorState.DownloadStatusInfo.HasController != statusInfo.HasController)
-                cnt += $"HasController {MonitorState.DownloadStatusInfo.HasController} -> {statusInfo.HasController}";
-            if (cnt == "") return;
+                changes += $"HasController {MonitorState.DownloadStatusInfo.HasController} -> {statusInfo.HasController}";
+            if (changes == "") return;
 
-            TraceVerbose(cnt);
+            TraceVerbose(changes);
             MonitorState.DownloadStatusInfo = statusInfo;
             OnTransferChange(null);
         }

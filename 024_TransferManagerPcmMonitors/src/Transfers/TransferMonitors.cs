@@ -255,21 +255,21 @@ namespace TransferManager.PcmMonitors.Transfers
         public bool AreCompatible()
         {
             var oldAn = OldMachine?.Analysis;
-            var newIn = NewMachine?.Analysis;
+            var newAn = NewMachine?.Analysis;
             // Both machines need an analysis; one missing slot or one machine without an analysis
             // always gives false.
-            if (oldAn == null || newIn == null) return false;
+            if (oldAn == null || newAn == null) return false;
             // A shared TransferId settles it first, so two machines already in the same transfer
             // pair up whatever their roles or recorded partner names.
-            if (oldAn.TransferId == newIn.TransferId) return true;
+            if (oldAn.TransferId == newAn.TransferId) return true;
             // Past this point the old machine must not already be receiving and the new one must
             // not already be sending, or the roles would clash.
             if (oldAn.Role == PcmoverTransferState.TransferRole.Receive) return false;
-            if (newIn.Role == PcmoverTransferState.TransferRole.Transfer) return false;
+            if (newAn.Role == PcmoverTransferState.TransferRole.Transfer) return false;
             // A null partner name means this side has not recorded a partner yet, so any name is
             // accepted. Names are compared ignoring case, so "PC1" matches "pc1".
             if (oldAn.OtherComputerMachineName != null && string.Compare(oldAn.OtherComputerMachineName, NewMachine.MachineName, true) != 0) return false;
-            if (newIn.OtherComputerMachineName != null && string.Compare(newIn.OtherComputerMachineName, OldMachine.MachineName, true) != 0) return false;
+            if (newAn.OtherComputerMachineName != null && string.Compare(newAn.OtherComputerMachineName, OldMachine.MachineName, true) != 0) return false;
             return true;
         }
         #endregion //Methods
