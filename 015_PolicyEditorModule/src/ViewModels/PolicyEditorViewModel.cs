@@ -415,9 +415,9 @@ namespace PolicyEditorModule.ViewModels
 
             if (!string.IsNullOrEmpty(policy.enginePolicy.Connection.File.AzureSettings.Container))
             {
-                string storagePath = policy.enginePolicy.Connection.File.AzureSettings.Container;
+                string containerName = policy.enginePolicy.Connection.File.AzureSettings.Container;
                 // The container name allows no dots. It is 3 to 64 characters in total.
-                if (!Regex.IsMatch(storagePath, "^[a-z0-9][a-z0-9-]{2,63}$"))
+                if (!Regex.IsMatch(containerName, "^[a-z0-9][a-z0-9-]{2,63}$"))
                 {
                     string msg = string.Format(Resources.CloudValidationError, Resources.CloudProvider_Azure);
                     await WPFMessageBox.ShowDialogAsync(container, eventAggregator, msg, Resources.ERROR, PopupEvents.MBType.OK, MessageBoxImage.Stop);
@@ -446,7 +446,7 @@ namespace PolicyEditorModule.ViewModels
                 return false;
             }
             // Check for SSL settings when customer CA file location is not specified
-            SSLFlags SslFlags = ((SSLFlags)policy.enginePolicy.Connection.Network.Settings.SSLFlags);
+            SSLFlags SslFlags = policy.enginePolicy.Connection.Network.Settings.SSLFlags;
             if (SslFlags.HasFlag(SSLFlags.SSLFlagMarkCACertFromClientRequired) && string.IsNullOrWhiteSpace(policy.enginePolicy.Connection.Network.CustomerCA.File))
             {
                 await WPFMessageBox.ShowDialogAsync(container, eventAggregator, Resources.CustomerCARequired, Resources.ERROR, PopupEvents.MBType.OK, MessageBoxImage.Stop);
@@ -470,7 +470,7 @@ namespace PolicyEditorModule.ViewModels
             {
                 PCmover.Infrastructure.EnginePolicy.ConnectionPolicy.FilesBased.FileVanPassword pw = policy.enginePolicy.Connection.File.VanPassword;
                 // With encryption on, an empty password is accepted only when Modify is set.
-                if (string.IsNullOrEmpty((string)pw.Value))
+                if (string.IsNullOrEmpty(pw.Value))
                 {
                     if (pw.Modify == false)
                     {
