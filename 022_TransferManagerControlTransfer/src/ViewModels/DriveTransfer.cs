@@ -220,7 +220,6 @@ namespace TransferManager.ControlTransfer.ViewModels
 
       var dt = DateTime.Now.ToString("yyyyMMdd_HHmmss");
       var name = $"{sourceMachineName}_{dt}";
-      var admin = IdentityHelper.IsAdministrator;
 
       var workFolder = Path.Combine(_config.WorkFolder, name);
       CodeHelper.trycatch(() => { Directory.CreateDirectory(workFolder); });
@@ -465,7 +464,7 @@ namespace TransferManager.ControlTransfer.ViewModels
           var sp = pol.enginePolicy?.Connection?.Network?.Settings;
           if (sp != null)
           {
-            SSLFlags flags = (SSLFlags)sp.SSLFlags;
+            SSLFlags flags = sp.SSLFlags;
             // A certificate is created only when policy, serial number and network settings all
             // exist and none of these three flags is set.
             if (!flags.HasFlag(SSLFlags.DISALLOW_ELRETRA_CA) &&

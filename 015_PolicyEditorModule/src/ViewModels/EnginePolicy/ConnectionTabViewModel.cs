@@ -772,7 +772,7 @@ namespace PolicyEditorModule.ViewModels.EnginePolicy
             TcpConnectPort = p.enginePolicy.Connection.Network.Settings.TcpConnectPort;
             UdpConnectPort = p.enginePolicy.Connection.Network.Settings.UdpConnectPort;
             SSLConnectPort = p.enginePolicy.Connection.Network.Settings.SSLConnectPort;
-            SslFlags = (SSLFlags)p.enginePolicy.Connection.Network.Settings.SSLFlags;
+            SslFlags = p.enginePolicy.Connection.Network.Settings.SSLFlags;
             FileEnabled = p.enginePolicy.Connection.File.Enable;
             ShowVanDelete = p.enginePolicy.Connection.File.Settings.ShowDelete;
             Span = p.enginePolicy.Connection.File.Settings.Span;
