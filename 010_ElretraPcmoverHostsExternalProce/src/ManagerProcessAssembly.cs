@@ -84,7 +84,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess
                 CloseService();
             }
             Ts.TraceInformation("Service finished running");
-            return 0;
+            return (int)LoadResult.Success;
         }
         private bool ParseParameters(string[] args)
         {

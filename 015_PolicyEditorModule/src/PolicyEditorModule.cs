@@ -149,8 +149,7 @@ namespace PolicyEditorModule
                 var xA = SerializeObject(a);
                 var xB = SerializeObject(b);
                 // CompareNodes returns true for equal trees, hence the negation.
-                bool result = !CompareNodes(xA,xB);
-                return result;
+                return !CompareNodes(xA,xB);
             }
             else
             {

@@ -159,8 +159,7 @@ namespace TransferManager
             // existing behaviour under the same key in place.
             factory?.AddIfMissing(CustomRegionManagerRegistrationBehavior.BehaviorKey, typeof(CustomRegionManagerRegistrationBehavior));
 
-            IRegionBehaviorFactory result = base.ConfigureDefaultRegionBehaviors();
-            return result;
+            return base.ConfigureDefaultRegionBehaviors();
         }
 
 

@@ -52,7 +52,6 @@ namespace TransferManager.Computers.Views
 
         private void View_Loaded(object sender, RoutedEventArgs e)
         {
-            var context = DataContext;
         }
 
         private void OnCbDropDownOpened(object sender, object noneText)

@@ -44,11 +44,11 @@ namespace TransferManager.PcmMonitors.Transfers {
                     // Read before the driver is disposed.
                     ReportFolder = _driveTransfer.ReportFolder;
                     // NOTE: TransferType is set here so that it is saved in the transfer log
-                    PcmoverTransferState.TransferTypeEnum transferType = 0;
+                    PcmoverTransferState.TransferTypeEnum transferType = PcmoverTransferState.TransferTypeEnum.None;
                     if (NewMachine != null) {
                         transferType = NewMachine.TransferType;
                     }
-                    if (transferType == 0 && OldMachine != null) {
+                    if (transferType == PcmoverTransferState.TransferTypeEnum.None && OldMachine != null) {
                         transferType = OldMachine.TransferType;
                     }
                     TransferType = transferType;

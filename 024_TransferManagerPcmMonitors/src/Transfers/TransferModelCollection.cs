@@ -303,8 +303,7 @@ namespace TransferManager.PcmMonitors.Transfers {
 
         private TransferModel FindTransfer(PcmMonitor mon) {
             lock (_transfers) {
-                var transfer = _transfers.FirstOrDefault(t => t.OldMachine == mon || t.NewMachine == mon);
-                return transfer;
+                return _transfers.FirstOrDefault(t => t.OldMachine == mon || t.NewMachine == mon);
             }
         }
 
