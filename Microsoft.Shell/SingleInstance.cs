@@ -1,6 +1,6 @@
 // Stand-in for the source-only "single instance" sample (namespace Microsoft.Shell) that the WPF
-// programs 017 and 018 copied: written from their callers, a named mutex marks the first instance
-// and a named pipe hands a later launch's command line to it.
+// programs PolicyManager and RemotePcmoverLoader copied: written from their callers, a named mutex
+// marks the first instance and a named pipe hands a later launch's command line to it.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

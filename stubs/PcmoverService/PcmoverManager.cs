@@ -1,5 +1,5 @@
 // Stand-in for PcmoverManager, the in-process migration engine of PcmoverService.dll, which is not
-// rebuilt: the members that the engine wrapper (019's PcmoverEngine and its activity clients) calls.
+// rebuilt: the members that the engine wrapper (Elretra.Pcmover.Service's PcmoverEngine and its activity clients) calls.
 // It keeps its state, this machine, the transfer methods and the activities by the handles it hands
 // out, and reports status, activity changes and progress to its monitor callback. It migrates
 // nothing: an app inventory finds nothing to add, a discovery finds no machine, no peer reaches a

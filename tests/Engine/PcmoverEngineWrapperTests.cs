@@ -11,7 +11,7 @@ using Xunit;
 namespace Elretra.Tests.Engine
 {
     /// <summary>
-    /// 019's in-process PcmoverEngine on the engine stand-in (PcmoverManager of stubs/PcmoverService).
+    /// Elretra.Pcmover.Service's in-process PcmoverEngine on the engine stand-in (PcmoverManager of stubs/PcmoverService).
     /// </summary>
     public class PcmoverEngineWrapperTests
     {

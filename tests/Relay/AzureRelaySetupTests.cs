@@ -20,7 +20,7 @@ using Xunit;
 namespace Elretra.Tests.Relay
 {
     /// <summary>
-    /// 003's page view model under Mono. Its constructor and Open show WPF windows and message boxes,
+    /// AzureRelaySetup's page view model under Mono. Its constructor and Open show WPF windows and message boxes,
     /// which Mono cannot compile, so the page is made without its constructor, given its event
     /// aggregator, and its Save and VerifyRelay run; what Open and the command line do with a file is
     /// done here with the calls they make.
