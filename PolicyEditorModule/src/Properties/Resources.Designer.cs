@@ -4755,7 +4755,7 @@ namespace PolicyEditorModule.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Show the PCmover user guide button..
+        ///   Looks up a localized string similar to Show the PCmover report button..
         /// </summary>
         public static string WPShowReportButton {
             get {
@@ -4764,7 +4764,7 @@ namespace PolicyEditorModule.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Show the PCmover report button..
+        ///   Looks up a localized string similar to Show the PCmover user guide button..
         /// </summary>
         public static string WPShowUserGuide {
             get {
