@@ -99,9 +99,7 @@ namespace TransferManager.MockServices
                 foreach (var endpoint in endpoints)
                 {
                     _endpoints.Remove(endpoint);
-                    // Unlike RemoveEndpointData, this has no null check on the aggregator, so it
-                    // fails on an instance built by the parameterless constructor.
-                    _eventAggregator.GetEvent<DiscoveryEvents.EndpointLost>()?.Publish(endpoint);
+                    _eventAggregator?.GetEvent<DiscoveryEvents.EndpointLost>()?.Publish(endpoint);
                 }
             }
         }
@@ -190,12 +188,12 @@ namespace TransferManager.MockServices
                     if (ep == null)
                     {
                         _endpoints.Add(pcmAddress);
-                        _eventAggregator.GetEvent<DiscoveryEvents.EndpointFound>().Publish(pcmAddress);
+                        _eventAggregator?.GetEvent<DiscoveryEvents.EndpointFound>().Publish(pcmAddress);
                     }
                     else
                     {
                         ep.DiscoveryTime = DateTime.Now;
-                        _eventAggregator.GetEvent<DiscoveryEvents.EndpointRefreshed>().Publish(pcmAddress);
+                        _eventAggregator?.GetEvent<DiscoveryEvents.EndpointRefreshed>().Publish(pcmAddress);
                     }
                 }
             }

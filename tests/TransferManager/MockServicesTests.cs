@@ -135,6 +135,19 @@ namespace Elretra.Tests.TransferManager
             Assert.Equal(_found.Count, wcf.GetKnownEndpoints().Count());
         }
 
+        /// <summary> The designer's instance has no event aggregator: its endpoints still come and go. </summary>
+        [Fact]
+        public void AnInstanceWithoutAnEventAggregatorAddsAndRemovesEndpoints()
+        {
+            var wcf = new MockPcmoverWcf();
+            var loader = new EndpointAddress("net.tcp://host1:29724/loader");
+            wcf.AddEndpoint(PcmoverEndpointType.LoaderUi, loader);
+            wcf.AddEndpoint(PcmoverEndpointType.LoaderUi, loader);
+            Assert.Single(wcf.GetKnownEndpoints());
+            wcf.RemoveHostEndpoints("HOST1");
+            Assert.Empty(wcf.GetKnownEndpoints());
+        }
+
         [Fact]
         public void AControllerRunsATransferActivityWhoseProgressReachesItsEndThroughTheMonitor()
         {
