@@ -317,8 +317,8 @@ namespace TransferManager.PcmMonitors.Computers
             PcmServiceEventAggregator.GetEvent<ClearMonitorData>().Subscribe(OnClearMonitorData, ThreadOption.UIThread);
             PcmServiceEventAggregator.GetEvent<PerformAnalysisEvent>().Subscribe(OnPerformAnalysis, ThreadOption.UIThread);
 
-            // This subscription uses the publisher's thread, unlike the service events. It is the
-            // one that Dispose unsubscribes.
+            // This subscription uses the publisher's thread, unlike the service events. Dispose
+            // unsubscribes it, with the state and endpoint handlers above.
             EventAggregator?.GetEvent<DiscoveryEvents.EndpointRefreshed>().Subscribe(OnEndpointRefreshed);
 
             CalculateRebootRequired(); // to update RebootRequired state
@@ -1393,7 +1393,7 @@ namespace TransferManager.PcmMonitors.Computers
 
         /// <summary>
         /// Dispose is idempotent through disposedValue. It stops the load monitor, drops the
-        /// discovery subscription and closes the monitor managers' connections.
+        /// discovery, state and endpoint subscriptions and closes the monitor managers' connections.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -1405,6 +1405,8 @@ namespace TransferManager.PcmMonitors.Computers
                     _loadMonitorActive = false;
 
                     EventAggregator?.GetEvent<DiscoveryEvents.EndpointRefreshed>().Unsubscribe(OnEndpointRefreshed);
+                    MonitorState.PropertyChanged -= MonitorState_PropertyChanged;
+                    Model.Endpoints.PropertyChanged -= Endpoints_PropertyChanged;
                     _loaderMonitorManager.Dispose();
                     _pcmoverMonitorManager.Dispose();
                     _downloadMonitorManager.Dispose();
