@@ -217,6 +217,8 @@ namespace Elretra.Pcmover.CloudInterfaces
                 }
                 else if (listener != null)
                 {
+                    // A cancel stops the listener, which ends the wait for the browser's request.
+                    var stopOnCancel = ct.Register(listener.Stop);
                     try
                     {
                         Process.Start(authUrlText);
@@ -245,8 +247,13 @@ namespace Elretra.Pcmover.CloudInterfaces
                         output.Write(buffer, 0, buffer.Length);
                         output.Close();
                     }
+                    catch (Exception) when (ct.IsCancellationRequested)
+                    {
+                        throw new OperationCanceledException(ct);
+                    }
                     finally
                     {
+                        stopOnCancel.Dispose();
                         listener.Stop();
                         listener = null;
                     }
